@@ -1,0 +1,6 @@
+namespace Oblevan.Contracts.Responses;
+
+/// <summary>
+/// Positional record, so IsRequired becomes a single init-only public property.
+/// </summary>
+public sealed record SetupStatusResponse(bool IsRequired);
