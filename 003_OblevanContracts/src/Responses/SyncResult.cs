@@ -1,5 +1,3 @@
-using Oblevan.Contracts.Dtos;
-
 namespace Oblevan.Contracts.Responses;
 
 /// <summary>The result of synchronizing a batch of entries: what the server accepted, what it rejected, and any conflicts.</summary>

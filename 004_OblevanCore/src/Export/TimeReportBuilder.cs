@@ -44,13 +44,13 @@ public static class TimeReportBuilder
                 // event.
                 DateTimeOffset local = TimeZoneInfo.ConvertTime(record.EventTimestamp, context.Zone);
                 return new TimeReportRow(
-                    Date: local.ToString("dd.MM.yyyy", System.Globalization.CultureInfo.InvariantCulture),
+                    Day: local.ToString("dd.MM.yyyy", System.Globalization.CultureInfo.InvariantCulture),
                     Time: local.ToString("HH:mm", System.Globalization.CultureInfo.InvariantCulture),
                     Employee: Name(employees, record.EmployeeId),
                     Project: record.ProjectId is { } project
                         ? projectNames.GetValueOrDefault(project, "unbekannt")
                         : "–",
-                    Event: TimeLabels.Event(record.EventType),
+                    Kind: TimeLabels.Event(record.EventType),
                     Source: TimeLabels.Source(record.TimeSource),
                     Note: record.Note ?? string.Empty);
             })];
@@ -84,7 +84,7 @@ public static class TimeReportBuilder
                 Break: summary.Break,
                 Net: summary.Net,
                 Balance: target is { } t ? summary.Net - t : null,
-                Vacation: rules.VacationDays));
+                VacationDays: rules.VacationDays));
 
             total = new WorkTimeSummary(total.Gross + summary.Gross, total.Break + summary.Break);
             // The sum stays null without a range. Inside a range, an employee whose target is null

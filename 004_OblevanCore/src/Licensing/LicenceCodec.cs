@@ -254,10 +254,12 @@ public static class LicenceCodec
             : null;
 
     /// <summary>
-    /// A number that is not a whole int, such as 2.5 or 3000000000, gives null.
+    /// JSON null, as Write puts it for unlimited seats, and a number that is not a whole int, such
+    /// as 2.5 or 3000000000, give null.
     /// </summary>
     private static int? ZahlAus(JsonElement element, string name)
-        => element.TryGetProperty(name, out JsonElement wert) && wert.TryGetInt32(out int zahl) ? zahl : null;
+        => element.TryGetProperty(name, out JsonElement wert) && wert.ValueKind == JsonValueKind.Number
+           && wert.TryGetInt32(out int zahl) ? zahl : null;
 
     private static DateTimeOffset? DatumAus(JsonElement element, string name)
     {

@@ -3,6 +3,12 @@ namespace Oblevan.Core.Sync;
 using System;
 
 /// <summary>
+/// One employee as it crosses the device boundary.
+/// </summary>
+public sealed record ExchangeEmployee(
+  Guid Id, string Name, string? Email, string Role, bool IsActive);
+
+/// <summary>
 /// One customer as it crosses the device boundary.
 /// </summary>
 public sealed record ExchangeCustomer(
@@ -71,3 +77,18 @@ public sealed record ExchangePeriod(DateTimeOffset? From, DateTimeOffset? To)
 /// <summary>What a snapshot holds, as counts the user can check against their own work.</summary>
 public sealed record ExchangeSummary(
   int Employees, int Customers, int Projects, int TimeRecords, long Minutes);
+
+/// <summary>
+/// One absence as it crosses the device boundary, in the order of <c>Absence.Import</c>.
+/// </summary>
+public sealed record ExchangeAbsence(
+  Guid Id,
+  Guid EmployeeId,
+  string Kind,
+  DateOnly FirstDay,
+  DateOnly LastDay,
+  string? Note,
+  string Status,
+  Guid? DecidedBy,
+  DateTimeOffset? DecidedAt,
+  DateTimeOffset CreatedAt);

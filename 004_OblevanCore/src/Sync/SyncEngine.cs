@@ -174,7 +174,7 @@ public sealed class SyncEngine : ISyncEngine
         // --- Uebernahme -------------------------------------------------------
         // Im Bestand ist eine gemergte Quelle fuehrend: hier ist das Ereignis bestaetigt
         // eingecheckt.
-        candidate.MarkAsSynced(version: 1);
+        candidate.MarkAsSynced(serverVersion: 1);
         // The checksum is computed after MarkAsSynced, so it is taken over the record in the state
         // it is returned in.
         candidate.SetChecksum(_integrity.ComputeChecksum(candidate));

@@ -1,7 +1,5 @@
-using Oblevan.Core.Audit;
 using Oblevan.Core.Constants;
 using Oblevan.Core.Entities;
-using Oblevan.Core.Time;
 
 namespace Oblevan.Core.Sync;
 

@@ -40,7 +40,7 @@ internal sealed class WorkTimeline
     /// <summary>
     /// Die Auswirkung einer Stempelung auf den Bestand – ohne ihn zu verändern. Bei einer
     /// Unstimmigkeit (Gehen ohne Kommen, Pausenende ohne Pausenbeginn) ist die Auswirkung
-    /// leer und <see cref="TimelineChange.Corrected"/> wahr; die Anwendung entscheidet, ob das
+    /// leer und <see cref="TimelineChange.IsOutOfOrder"/> wahr; die Anwendung entscheidet, ob das
     /// ein Fehler ist (Einspielung) oder im Bestand besteht (Migration).
     /// </summary>
     public TimelineChange Analyse(Guid employeeId, string eventType, DateTimeOffset timestamp)
@@ -60,7 +60,7 @@ internal sealed class WorkTimeline
                     intervalle.Add(new WorkInterval(employeeId, IntervalKind.Work, timestamp2, DateTimeOffset.MaxValue));
                     // Returns here without the IsEmpty check, because an open interval ends at
                     // MaxValue. Commit then overwrites the stored start with this one.
-                    return new TimelineChange(intervalle, Corrected: timestamp2 < openSince);
+                    return new TimelineChange(intervalle, IsOutOfOrder: timestamp2 < openSince);
                 }
                 intervalle.Add(new WorkInterval(employeeId, IntervalKind.Work, timestamp2, DateTimeOffset.MaxValue));
                 break;
@@ -68,7 +68,7 @@ internal sealed class WorkTimeline
             case "ClockOut":
                 // A clock-out with no open work changes nothing and is reported as corrected.
                 if (!_openWork.TryGetValue(employeeId, out var arrivedAt))
-                    return new TimelineChange(intervalle, Corrected: true);
+                    return new TimelineChange(intervalle, IsOutOfOrder: true);
 
                 // A break still open at clock-out is closed at the same instant, so no break
                 // outlasts the shift.
@@ -85,18 +85,18 @@ internal sealed class WorkTimeline
                 }
                 // Beginn zum Beginn: wie beim Kommen, der neue Beginn ersetzt den offenen.
                 intervalle.Add(new WorkInterval(employeeId, IntervalKind.Break, timestamp2, DateTimeOffset.MaxValue));
-                return new TimelineChange(intervalle, Corrected: timestamp2 < breakBegan);
+                return new TimelineChange(intervalle, IsOutOfOrder: timestamp2 < breakBegan);
 
             case "BreakEnd":
                 if (!_openBreak.TryGetValue(employeeId, out var breakStarted))
-                    return new TimelineChange(intervalle, Corrected: true);
+                    return new TimelineChange(intervalle, IsOutOfOrder: true);
 
                 intervalle.Add(new WorkInterval(employeeId, IntervalKind.Break, breakStarted, timestamp2));
                 break;
 
             default:
                 // Ereignisart unbekannt – der Bestand bleibt.
-                return new TimelineChange(intervalle, Corrected: false);
+                return new TimelineChange(intervalle, IsOutOfOrder: false);
         }
 
         // A closed interval that WorkInterval.IsEmpty rejects marks the change as corrected. It is
