@@ -81,10 +81,11 @@ public sealed class TimeExportService : IExportService
                 nameof(Oblevan.Core.Entities.Tenant),
                 company.Id,
                 "Exported",
-                details: $"Zeiten als {format} ausgegeben: {file.RecordCount} Einträge.",
-                actorEmployeeId: _user.EmployeeId,
+                reason: $"Zeiten als {format} ausgegeben: {file.RecordCount} Einträge.",
+                tenantId: company.Id,
+                performedBy: _user.EmployeeId,
                 ipAddress: _user.IpAddress,
-                occurredAt: _clock.GetUtcNow()));
+                timestamp: _clock.GetUtcNow()));
             await _records.SaveChangesAsync(cancellationToken);
         }
 

@@ -248,12 +248,12 @@ public sealed class SyncService : ISyncService
         var signale = await _context.ProjectSiteSignals.ToListAsync(cancellationToken);
 
         return new ExchangePackage(
-            Schema: 1,
+            FormatVersion: 1,
             Direction: "to_device",
             TenantId: geraet.TenantId,
             DeviceKey: geraet.DeviceKey,
-            TenantName: betrieb?.Name ?? string.Empty,
-            CreatedAt: AufMikrosekunden(DateTimeOffset.UtcNow),
+            CompanyName: betrieb?.Name ?? string.Empty,
+            GeneratedAt: AufMikrosekunden(DateTimeOffset.UtcNow),
             Period: new ExchangePeriod(AufMikrosekunden(geraet.OwnedFrom), geraet.OwnedTo is { } ende ? AufMikrosekunden(ende) : null),
             Employees: new List<ExchangeEmployee>(mitarbeiter.Select(person =>
                 new ExchangeEmployee(person.Id, person.Name, person.Email, person.Role, person.IsActive))),
@@ -268,7 +268,7 @@ public sealed class SyncService : ISyncService
                 Customers: kunden.Count,
                 Projects: projekte.Count,
                 TimeRecords: 0,
-                NetMinutes: 0L),
+                Minutes: 0L),
             new List<ExchangeSiteSignal>(signale.Select(signal =>
                 new ExchangeSiteSignal(signal.Id, signal.ProjectId, signal.Kind, signal.Ssid, signal.Bssid, signal.Latitude, signal.Longitude, signal.RadiusMeters, signal.Origin, signal.IsActive))),
             Absences: Array.Empty<ExchangeAbsence>());

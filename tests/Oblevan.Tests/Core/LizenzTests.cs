@@ -18,7 +18,7 @@ public class LizenzTests
         Assert.True(EditionFeatures.HasFeature("Business", "AbsenceManagement"));
         Assert.Equal("Team", EditionFeatures.MinimumEdition("ExportPdf"));
         Assert.Null(EditionFeatures.MinimumEdition("exportpdf"));
-        Assert.True(EditionFeatures.GainedBy("Solo", "Team").Contains("ExportExcel"));
+        Assert.Contains("ExportExcel", (IReadOnlySet<string>)EditionFeatures.GainedBy("Solo", "Team"));
         Assert.Empty(EditionFeatures.FeaturesFor("Gold"));
     }
 
