@@ -7,6 +7,9 @@ public sealed record LicenceStand(
 {
     public static LicenceStand Unknown { get; } = new("active", null);
 
+    /// <summary>Ob der Stand schon beim Lizenzserver geprueft wurde.</summary>
+    public bool IsChecked => CheckedAt is not null;
+
     public bool IsSuspended => string.Equals(State, "suspended", StringComparison.Ordinal);
 
     public string Anzeige =>

@@ -5,7 +5,7 @@ namespace Oblevan.Desktop.Themes;
 /// These brushes are static instances shared by every user, so changing a brush's Color or Opacity
 /// at runtime changes it everywhere.
 /// </summary>
-public static class GeneratedBrandTokens
+public static partial class GeneratedBrandTokens
 {
     /// <summary>
     /// Color.Parse throws on a malformed string, and because this is a static initializer, the

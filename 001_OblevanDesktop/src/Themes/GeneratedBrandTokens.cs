@@ -6,24 +6,18 @@ namespace Oblevan.Desktop.Themes;
 
 /// <summary>Design-Token-<see cref="IBrush"/>s, generiert aus der Design-Quelle.
 /// Nur vom Release-Gate geschrieben — von Hand nicht ändern.</summary>
-public static class GeneratedBrandTokens
+public static partial class GeneratedBrandTokens
 {
     /// <summary>
     /// Every getter builds a new brush on each read, so two reads never return the same instance.
     /// Values are ARGB with alpha in the top byte; 0xFF means opaque.
     /// </summary>
-    public static IBrush Accent => new ImmutableSolidColorBrush(Color.FromUInt32(0xFF1F6B3Fu));
     public static IBrush BgPrint => new ImmutableSolidColorBrush(Color.FromUInt32(0xFFFFFFFFu));
 
     public static IBrush Bg => new ImmutableSolidColorBrush(Color.FromUInt32(0xFFEFF1F0u));
     public static IBrush Text => new ImmutableSolidColorBrush(Color.FromUInt32(0xFF1A1D1Fu));
-    public static IBrush Success => new ImmutableSolidColorBrush(Color.FromUInt32(0xFF177E3Eu));
     public static IBrush Warning => new ImmutableSolidColorBrush(Color.FromUInt32(0xFFC58108u));
-    public static IBrush Danger => new ImmutableSolidColorBrush(Color.FromUInt32(0xFFBE252Eu));
-    public static IBrush Danger100 => new ImmutableSolidColorBrush(Color.FromUInt32(0xFFFBE8EAu));
-    public static IBrush Danger900 => new ImmutableSolidColorBrush(Color.FromUInt32(0xFFA31B23u));
     public static IBrush CardBg => new ImmutableSolidColorBrush(Color.FromUInt32(0xFFFFFFFFu));
-    public static IBrush Muted => new ImmutableSolidColorBrush(Color.FromUInt32(0xFF93979Au));
     public static IBrush Subtle => new ImmutableSolidColorBrush(Color.FromUInt32(0xFFF6F7F7u));
     public static IBrush Border => new ImmutableSolidColorBrush(Color.FromUInt32(0xFFE0E3E1u));
     public static IBrush BorderStrong => new ImmutableSolidColorBrush(Color.FromUInt32(0xFFCCD0CCu));

@@ -115,7 +115,7 @@ public sealed partial class AbsencesViewModel : PageViewModel
                 var abwesenheiten = await dienste.GetRequiredService<IAbsenceStore>()
                     .ListAsync();
 
-                var personen = await stammdaten.ListEmployeesAsync(onlyActive: true);
+                var personen = await stammdaten.ListEmployeesAsync(includeInactive: false);
                 var firma = await stammdaten.FindCompanyAsync();
                 var feiertage = await stammdaten.ListCompanyHolidaysAsync();
 
@@ -207,7 +207,7 @@ public sealed partial class AbsencesViewModel : PageViewModel
 
                 var eintrag = Absence.Record(
                     firma.Id, person, art, erster, letzter,
-                    decidedBy: wer,
+                    recordedBy: wer,
                     note: Note);
 
                 // Only this employee's existing absences are loaded, and they are loaded before
@@ -299,7 +299,7 @@ public sealed partial class AbsencesViewModel : PageViewModel
     /// </remarks>
     private static async Task<Guid> WerEntscheidetAsync(IMasterDataStore stammdaten)
     {
-        var personen = await stammdaten.ListEmployeesAsync(onlyActive: true);
+        var personen = await stammdaten.ListEmployeesAsync(includeInactive: false);
         // The owner is the first active "Owner" in list order. The role comparison is
         // case-sensitive.
         return personen.FirstOrDefault(person =>
@@ -321,8 +321,8 @@ public sealed partial class AbsencesViewModel : PageViewModel
             Id: abwesenheit.Id,
             Employee: personen.GetValueOrDefault(abwesenheit.EmployeeId, "unbekannt"),
             Kind: ArtText(abwesenheit.Kind),
-            FirstDay: Tag(abwesenheit.FirstDay),
-            LastDay: Tag(abwesenheit.LastDay),
+            From: Tag(abwesenheit.FirstDay),
+            To: Tag(abwesenheit.LastDay),
             Days: abwesenheit.Days == 1 ? "1 Tag" : $"{abwesenheit.Days} Tage",
             WorkingDays: arbeitstage == 1 ? "1 Arbeitstag" : $"{arbeitstage} Arbeitstage",
             Note: abwesenheit.Note ?? string.Empty,

@@ -45,7 +45,7 @@ public sealed partial class CustomersViewModel : PageViewModel
     {
         // Nur aktive in der Übersicht — eine stillgelegte ist tot.
         var liste = await _host!.Scopes.UseAsync(
-            dienste => dienste.GetRequiredService<IMasterDataStore>().ListCustomersAsync(onlyActive: true));
+            dienste => dienste.GetRequiredService<IMasterDataStore>().ListCustomersAsync(includeInactive: false));
         Items = new ObservableCollection<Customer>(liste);
         // EditorTitel depends on Selected and is not otherwise refreshed after a reload.
         OnPropertyChanged(nameof(EditorTitel));

@@ -38,7 +38,7 @@ public sealed partial class DevicesViewModel : PageViewModel
         {
             List<Device> ergebnis = [];
             ergebnis.AddRange(Items.Where(geraet => geraet.IsActive));
-            return new AusschlussmengeList<Device>(ergebnis);
+            return new ReadOnlyCollection<Device>(ergebnis);
         }
     }
 
@@ -85,7 +85,7 @@ public sealed partial class DevicesViewModel : PageViewModel
         List<string> liste = [];
         // Ordinal sorting keeps the platform order independent of the user's culture.
         liste.AddRange(DevicePlatforms.All.OrderBy(plattform => plattform, StringComparer.Ordinal));
-        Plattformen = new AusschlussmengeList<string>(liste);
+        Plattformen = new ReadOnlyCollection<string>(liste);
         ArgumentNullException.ThrowIfNull(host);
         _host = host;
         // Without a file picker the factory yields null, and both file commands report that it is
@@ -120,7 +120,7 @@ public sealed partial class DevicesViewModel : PageViewModel
             // devices still bound to them are shown by name.
             optionen.AddRange(personen.Where(person => person.IsActive)
                 .Select(person => new FilterOption(person.Id, person.Name)));
-            Employees = new AusschlussmengeList<FilterOption>(optionen);
+            Employees = new ReadOnlyCollection<FilterOption>(optionen);
 
             // A selection that no longer exists after a reload falls back to the first entry. That
             // entry is always the business option added first, so the list is never empty here.

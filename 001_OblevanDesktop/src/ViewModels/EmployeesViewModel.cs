@@ -79,6 +79,10 @@ public sealed partial class EmployeesViewModel : PageViewModel
     private static decimal? Abweichend(string? text) =>
         string.IsNullOrWhiteSpace(text) ? null : Zahlen.LiesDezimal(text);
 
+    /// <summary>Leer oder als Zahl lesbar.</summary>
+    private static bool IstLesbar(string? text) =>
+        string.IsNullOrWhiteSpace(text) || Zahlen.LiesDezimal(text) is not null;
+
     [RelayCommand]
     private void Neu()
     {

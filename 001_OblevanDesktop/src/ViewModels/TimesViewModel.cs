@@ -206,7 +206,7 @@ public sealed partial class TimesViewModel : PageViewModel
         {
             var stammdaten = dienste.GetRequiredService<Oblevan.Core.Interfaces.IMasterDataStore>();
             var personal = await stammdaten.ListEmployeesAsync(includeInactive: true);
-            var projekte = await stammdaten.ListProjectsAsync(includeArchived: true);
+            var projekte = await stammdaten.ListProjectsAsync(includeInactive: true);
             return (personal, projekte);
         });
 
@@ -244,7 +244,7 @@ public sealed partial class TimesViewModel : PageViewModel
                 // Inactive employees and archived projects are included so older entries still
                 // resolve to a name instead of "unbekannt".
                 var personal = await stammdaten.ListEmployeesAsync(includeInactive: true);
-                var projekte = await stammdaten.ListProjectsAsync(includeArchived: true);
+                var projekte = await stammdaten.ListProjectsAsync(includeInactive: true);
                 var mandant = await stammdaten.FindCompanyAsync();
                 var feiertage = await stammdaten.ListCompanyHolidaysAsync();
                 return (zeiten, personal, projekte, mandant, feiertage);

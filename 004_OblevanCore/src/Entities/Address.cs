@@ -28,6 +28,9 @@ public sealed class Address
     public double? Latitude { get; private set; }
     public double? Longitude { get; private set; }
 
+    /// <summary>Ob Breite und Laenge beide gesetzt sind.</summary>
+    public bool HasCoordinates => Latitude is not null && Longitude is not null;
+
     public bool IsEmpty =>
         Street is null && PostalCode is null && City is null && Latitude is null && Longitude is null;
 
