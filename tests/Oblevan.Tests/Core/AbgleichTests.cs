@@ -1,10 +1,9 @@
 namespace Oblevan.Tests.Core;
 
-using System.Security.Cryptography;
 using System.Text;
 using Oblevan.Core.Entities;
-using Oblevan.Core.Interfaces;
 using Oblevan.Core.Sync;
+using Oblevan.Infrastructure.Security;
 
 /// <summary>Was der Abgleich mit einem eingehenden Eintrag macht.</summary>
 public class AbgleichTests
@@ -13,22 +12,14 @@ public class AbgleichTests
     private static readonly Guid Person = Guid.NewGuid();
     private static readonly DateTimeOffset Jetzt = DateTimeOffset.Parse("2026-03-02T18:00:00Z");
 
-    /// <summary>Eine Pruefsumme nur fuer diesen Test, ueber die Felder, die den Eintrag ausmachen.</summary>
-    private sealed class Pruefsumme : IIntegrityService
-    {
-        public string ComputeChecksum(TimeRecord r) => Sign($"{r.Id}|{r.EventType}|{r.EventTimestamp.UtcTicks}");
-        public bool VerifyChecksum(TimeRecord r, string checksum) => ComputeChecksum(r) == checksum;
-        public string Sign(string payload) => Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(payload)));
-        public bool Verify(string payload, string signature) => Sign(payload) == signature;
-    }
-
     private static IncomingTimeRecord Eintrag(string art, string zeit, Guid? id = null, Guid? person = null) =>
         new(id ?? Guid.NewGuid(), person ?? Person, art, DateTimeOffset.Parse(zeit), "mobile_app", null, null, 0, null, Jetzt);
 
     private static SyncOutcome Abgleich(IReadOnlyList<TimeRecord> bestand, params IncomingTimeRecord[] eingang)
     {
         Device geraet = Device.Create(Firma, "ABC-123", "Telefon", "android", DateTimeOffset.Parse("2026-03-01T00:00:00Z"));
-        return new SyncEngine(new Pruefsumme()).Apply(new SyncContext(geraet, bestand, [Person], [], Jetzt), eingang);
+        var pruefsumme = new HmacIntegrityService(Encoding.UTF8.GetBytes(Infrastructure.Betrieb.Schluessel));
+        return new SyncEngine(pruefsumme).Apply(new SyncContext(geraet, bestand, [Person], [], Jetzt), eingang);
     }
 
     [Fact]
