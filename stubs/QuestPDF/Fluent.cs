@@ -61,7 +61,8 @@ public sealed class PageDescriptor
 
     public void Size(PageSize size) => PageSize = size;
 
-    public void Margin(float value, Unit unit = Unit.Point) => MarginPoints = Points(value, unit);
+    /// <summary>The margin on all four sides; a centimetre is 72 / 2.54 points.</summary>
+    public void Margin(float value, Unit unit) => MarginPoints = value * 72f / 2.54f;
 
     public void DefaultTextStyle(Func<TextStyle, TextStyle> handler) => TextStyle = handler(TextStyle);
 
@@ -70,14 +71,6 @@ public sealed class PageDescriptor
     public IContainer Content() => ContentBox;
 
     public IContainer Footer() => FooterBox;
-
-    private static float Points(float value, Unit unit) => unit switch
-    {
-        Unit.Centimetre => value * 72f / 2.54f,
-        Unit.Millimetre => value * 72f / 25.4f,
-        Unit.Inch => value * 72f,
-        _ => value,
-    };
 }
 
 public static class TextStyleExtensions
@@ -247,7 +240,7 @@ public sealed class TableColumnsDefinitionDescriptor
 
     internal TableColumnsDefinitionDescriptor(List<(bool Relative, float Size)> columns) => _columns = columns;
 
-    public void RelativeColumn(float size = 1) => _columns.Add((true, size));
+    public void RelativeColumn(float size) => _columns.Add((true, size));
 
     public void ConstantColumn(float size) => _columns.Add((false, size));
 }

@@ -6,16 +6,11 @@ using System.Globalization;
 public enum LicenseType
 {
     Community,
-    Professional,
-    Enterprise,
 }
 
 public enum Unit
 {
-    Point,
     Centimetre,
-    Millimetre,
-    Inch,
 }
 
 /// <summary>An RGB colour.</summary>

@@ -57,13 +57,7 @@ internal static class PdfRenderer
         if (zelle is not null)
         {
             // In a table the cell carries the background and the line below.
-            if (box.Background is { } farbe)
-                zelle.Shading.Color = Farbe(farbe);
-            if (box.BorderBottom > 0)
-            {
-                zelle.Borders.Bottom.Width = MigraUnit.FromPoint(box.BorderBottom);
-                zelle.Borders.Bottom.Color = Farbe(box.BorderColor ?? new Color(0, 0, 0));
-            }
+            Rahmen(box, zelle.Shading, zelle.Borders);
         }
 
         switch (box.Content)
@@ -110,13 +104,7 @@ internal static class PdfRenderer
         format.RightIndent = MigraUnit.FromPoint(box.PadRight);
         if (mitRahmen)
         {
-            if (box.Background is { } grund)
-                format.Shading.Color = Farbe(grund);
-            if (box.BorderBottom > 0)
-            {
-                format.Borders.Bottom.Width = MigraUnit.FromPoint(box.BorderBottom);
-                format.Borders.Bottom.Color = Farbe(box.BorderColor ?? new Color(0, 0, 0));
-            }
+            Rahmen(box, format.Shading, format.Borders);
         }
 
         foreach ((TextDescriptor.Kind art, string inhalt) in text.Spans)
@@ -171,6 +159,18 @@ internal static class PdfRenderer
 
             Cell zelle = zeile!.Cells[i % spalten];
             Render(zellen[i], zelle.Elements, stil, (float)table.Columns[i % spalten].Width.Point, zelle);
+        }
+    }
+
+    /// <summary>The box's background and the line below it, on a cell or a paragraph.</summary>
+    private static void Rahmen(Box box, Shading grund, Borders linien)
+    {
+        if (box.Background is { } farbe)
+            grund.Color = Farbe(farbe);
+        if (box.BorderBottom > 0)
+        {
+            linien.Bottom.Width = MigraUnit.FromPoint(box.BorderBottom);
+            linien.Bottom.Color = Farbe(box.BorderColor ?? new Color(0, 0, 0));
         }
     }
 
