@@ -276,8 +276,8 @@ public sealed class SyncService : ISyncService
 
     /// <summary>
     /// Drops the ticks below one microsecond and keeps the offset. A tick is 100 ns, so a value
-    /// whose ticks end in 1237 becomes one ending in 1230. PruefeZeitraum later compares a returned
-    /// period with the device's stored values by exact equality.
+    /// whose ticks end in 1237 becomes one ending in 1230. PruefeZeitraum compares a returned
+    /// period with the device's stored values cut the same way.
     /// </summary>
     private static DateTimeOffset AufMikrosekunden(DateTimeOffset wert) => new(wert.Ticks - (wert.Ticks % TimeSpan.TicksPerMicrosecond), wert.Offset);
 
@@ -556,15 +556,15 @@ public sealed class SyncService : ISyncService
     private static void PruefeZeitraum(ExchangePeriod period, Device device)
     {
         // A file without From or To skips that half of the check. Both sides are compared in UTC
-        // and must match to the tick.
-        if (period.From is { } von && von.ToUniversalTime() != device.OwnedFrom)
+        // and must match to the microsecond, the precision the desktop writes into the file.
+        if (period.From is { } von && von.ToUniversalTime() != AufMikrosekunden(device.OwnedFrom))
         {
             throw new ValidationException("period", "Die Datei nennt einen anderen Besitzzeitraum als das gebundene Geraet.");
         }
 
         // While an ownership is running, OwnedTo is null, so any To given in the file fails this
         // check.
-        if (period.To is { } bis && bis.ToUniversalTime() != device.OwnedTo)
+        if (period.To is { } bis && (device.OwnedTo is not { } ende || bis.ToUniversalTime() != AufMikrosekunden(ende)))
         {
             throw new ValidationException("period", "Die Datei stammt aus einem anderen Besitzzeitraum als dem laufenden des Geraets.");
         }

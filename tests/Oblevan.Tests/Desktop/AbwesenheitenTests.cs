@@ -10,7 +10,7 @@ public class AbwesenheitenTests
     public async Task Erfassen_Genehmigen_Ablehnen_und_Ueberschneidung_und_verkehrter_Zeitraum_abgewiesen()
     {
         using var rechner = new Rechner();
-        var telefon = rechner.Telefon("PHONE-1", DateTimeOffset.Parse("2026-10-01T00:00:00Z"));
+        var telefon = rechner.Telefon("PHONE-1");
         ExchangeAbsence Antrag(int erster, int letzter) => new(Guid.NewGuid(), rechner.InhaberId, "vacation",
             new DateOnly(2026, 8, erster), new DateOnly(2026, 8, letzter), "aus der App", "submitted", null, null,
             DateTimeOffset.Parse("2026-07-01T08:00:00Z"));

@@ -37,7 +37,7 @@ public class FensterTests
     public void Die_Uebersicht_zaehlt_Stammdaten_Geraet_und_offene_Konflikte()
     {
         using var rechner = new Rechner();
-        var telefon = rechner.Telefon("PHONE-1", DateTimeOffset.Parse("2026-10-01T00:00:00Z"));
+        var telefon = rechner.Telefon("PHONE-1");
         var kommen = rechner.Stempel("ClockIn", "2026-11-02T07:00:00Z");
         rechner.Einlesen(rechner.DateiVomTelefon(telefon, [kommen]));
         rechner.Einlesen(rechner.DateiVomTelefon(telefon, [kommen with { EventTimestamp = kommen.EventTimestamp.AddMinutes(-30) }]));

@@ -30,7 +30,7 @@ public class GeraeteTests
         Assert.False(Assert.Single(seite.Items).IsActive);
 
         // Uebergabe: erst was das alte Telefon gebracht hat, dann das neue.
-        var alt = rechner.Telefon("PHONE-2", DateTimeOffset.Parse("2026-10-01T00:00:00Z"));
+        var alt = rechner.Telefon("PHONE-2");
         rechner.Einlesen(rechner.DateiVomTelefon(alt,
             [rechner.Stempel("ClockIn", "2026-11-02T07:00:00Z"), rechner.Stempel("ClockOut", "2026-11-02T15:00:00Z")]));
         await seite.LoadAsync();
@@ -54,13 +54,13 @@ public class GeraeteTests
     public async Task Die_Stammdatendatei_bereitstellen_und_die_Datei_des_Telefons_einlesen()
     {
         using var rechner = new Rechner();
-        var telefon = rechner.Telefon("PHONE-1", DateTimeOffset.Parse("2026-10-01T00:00:00Z"));
+        var telefon = rechner.Telefon("PHONE-1");
         var seite = rechner.Geladen<DevicesViewModel>();
 
         await seite.BereitstellenCommand.ExecuteAsync(null);
         Assert.StartsWith("oblevan-fuer-PHONE-1-", rechner.Dateien.Name);
-        ExchangePackage fuersTelefon = rechner.Dienste(d => Task.FromResult(d.GetRequiredService<IExchangeFileService>()
-            .Deserialize(System.Text.Encoding.UTF8.GetString(rechner.Dateien.Inhalt))));
+        var dateien = rechner.Dienste(d => Task.FromResult(d.GetRequiredService<IExchangeFileService>()));
+        ExchangePackage fuersTelefon = dateien.Deserialize(System.Text.Encoding.UTF8.GetString(rechner.Dateien.Inhalt));
         Assert.Equal(("to_device", "Anna Meier"), (fuersTelefon.Direction, fuersTelefon.Employees.Single().Name));
 
         var kommen = rechner.Stempel("ClockIn", "2026-11-02T07:00:00Z");
@@ -76,5 +76,14 @@ public class GeraeteTests
         rechner.Dateien.Zulesen = rechner.Dateien.Zulesen.Replace("ClockIn", "ClockOut");
         await seite.EinlesenCommand.ExecuteAsync(null);
         Assert.Contains("Signatur", seite.Error);
+
+        ExchangePackage zurueck = dateien.Deserialize(rechner.DateiVomTelefon(telefon, [kommen]));
+        rechner.Dateien.Zulesen = dateien.Serialize(zurueck with { Period = new ExchangePeriod(zurueck.Period.From!.Value.AddSeconds(-1), null) });
+        await seite.EinlesenCommand.ExecuteAsync(null);
+        Assert.Contains("anderen Besitzzeitraum", seite.Error);
+
+        rechner.Dateien.Zulesen = "kein json";
+        await seite.EinlesenCommand.ExecuteAsync(null);
+        Assert.Contains("keine Oblevan-Austauschdatei", seite.Error);
     }
 }

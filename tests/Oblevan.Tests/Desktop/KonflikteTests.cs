@@ -12,7 +12,7 @@ public class KonflikteTests
     public async Task Ein_Konflikt_wird_entschieden_und_verlaesst_die_offene_Liste(string knopf, string zeit, string? aufloesung)
     {
         using var rechner = new Rechner();
-        var telefon = rechner.Telefon("PHONE-1", DateTimeOffset.Parse("2026-10-01T00:00:00Z"));
+        var telefon = rechner.Telefon("PHONE-1");
         var kommen = rechner.Stempel("ClockIn", new DateTimeOffset(new DateTime(2026, 11, 2, 8, 0, 0)).ToString("O"));
         rechner.Einlesen(rechner.DateiVomTelefon(telefon, [kommen]));
         rechner.Einlesen(rechner.DateiVomTelefon(telefon, [kommen with { EventTimestamp = kommen.EventTimestamp.AddMinutes(-30) }]));

@@ -65,15 +65,19 @@ public sealed class Rechner : IDisposable
         Starten();
     }
 
-    /// <summary>Das Telefon des Betriebs (ohne Person), das ihm seit <paramref name="seit"/> gehoert.</summary>
-    public Device Telefon(string schluessel, DateTimeOffset seit) => Dienste(d => d.GetRequiredService<ISyncService>()
-        .BindDeviceAsync(schluessel, "Telefon " + schluessel, "android", seit));
+    /// <summary>Das Telefon des Betriebs (ohne Person), gebunden zu einer Zeit mit Ticks unter einer Mikrosekunde.</summary>
+    public Device Telefon(string schluessel) => Dienste(d => d.GetRequiredService<ISyncService>()
+        .BindDeviceAsync(schluessel, "Telefon " + schluessel, "android", DateTimeOffset.Parse("2026-10-01T06:00:00.1234567Z")));
 
-    /// <summary>Die Datei, die das Telefon fuer den Desktop schreibt, signiert mit dem Schluessel dieser Installation.</summary>
+    /// <summary>
+    /// Die Datei, die das Telefon fuer den Desktop schreibt, signiert mit dem Schluessel dieser Installation;
+    /// sie gibt den Besitzzeitraum zurueck, den die Datei des Desktops fuer das Geraet nennt.
+    /// </summary>
     public string DateiVomTelefon(Device geraet, IncomingTimeRecord[] zeiten, ExchangeAbsence[]? abwesenheiten = null)
     {
+        ExchangePeriod zeitraum = Dienste(d => d.GetRequiredService<ISyncService>().BuildDevicePackageAsync(geraet.DeviceKey)).Period;
         var paket = new ExchangePackage(ExchangePackage.CurrentFormatVersion, "to_desktop", geraet.TenantId, geraet.DeviceKey,
-            Host.CompanyName!, DateTimeOffset.Parse("2026-12-01T06:00:00Z"), new ExchangePeriod(geraet.OwnedFrom, null),
+            Host.CompanyName!, DateTimeOffset.Parse("2026-12-01T06:00:00Z"), zeitraum,
             [], [], [], zeiten, new ExchangeSummary(0, 0, 0, zeiten.Length, 0), [], abwesenheiten);
         return Dienste(d => Task.FromResult(d.GetRequiredService<IExchangeFileService>().Serialize(paket)));
     }

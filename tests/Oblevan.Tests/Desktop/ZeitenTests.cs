@@ -21,7 +21,7 @@ public sealed class ZeitenTests : IDisposable
             await stammdaten.SaveChangesAsync();
             return projekt.Id;
         });
-        var telefon = _rechner.Telefon("PHONE-1", DateTimeOffset.Parse("2026-10-01T00:00:00Z"));
+        var telefon = _rechner.Telefon("PHONE-1");
         _rechner.Einlesen(_rechner.DateiVomTelefon(telefon,
         [
             _rechner.Stempel("ClockIn", "2026-11-02T07:00:00Z", _projekt),
