@@ -123,7 +123,7 @@ internal static class LocalLicence
                 $"Die Lizenzdatei {pfad} nennt die unbekannte Edition '{edition}'. "
                     + $"Erlaubt: {string.Join(", ", Editions.Ladder)}."
             )
-            : new Licence([new LicenceGrant(Edition: edition, Seats: null, ValidUntil: null, MaintenanceUntil: null)]);
+            : new Licence([new LicenceGrant(Edition: edition, Seats: Licence.DefaultSeats, ValidUntil: null, MaintenanceUntil: null)]);
     }
 
     private static string Installation() => Environment.MachineName.ToUpperInvariant();

@@ -69,6 +69,20 @@ public class LizenzpruefungTests
     }
 
     [Fact]
+    public async Task Die_einfache_Lizenzdatei_gibt_den_einen_Platz_von_Solo()
+    {
+        using var rechner = MitSoloLizenz(new Server(HttpStatusCode.NotFound, ""));
+        Assert.DoesNotContain("unbegrenzt", rechner.Fenster.LicenceAnzeige);
+        var seite = rechner.Geladen<Oblevan.Desktop.ViewModels.EmployeesViewModel>();
+
+        seite.NeuCommand.Execute(null);
+        seite.Name = "Ben Berger";
+        await seite.SpeichernCommand.ExecuteAsync(null);
+        Assert.Contains("Ihre Lizenz umfasst", seite.Error);
+        Assert.Single(seite.Items);
+    }
+
+    [Fact]
     public void Ohne_Adresse_wird_nicht_gefragt()
     {
         Environment.SetEnvironmentVariable(LicenceActivation.UrlVariable, "");
