@@ -7,7 +7,7 @@ public sealed record LicenceStand(
 {
     public static LicenceStand Unknown { get; } = new("active", null);
 
-    /// <summary>Ob der Stand schon beim Lizenzserver geprueft wurde.</summary>
+    /// <summary>Ob der Stand schon beim Lizenzserver geprüft wurde.</summary>
     public bool IsChecked => CheckedAt is not null;
 
     public bool IsSuspended => string.Equals(State, "suspended", StringComparison.Ordinal);

@@ -28,7 +28,7 @@ public sealed class Address
     public double? Latitude { get; private set; }
     public double? Longitude { get; private set; }
 
-    /// <summary>Ob Breite und Laenge beide gesetzt sind.</summary>
+    /// <summary>Ob Breite und Länge beide gesetzt sind.</summary>
     public bool HasCoordinates => Latitude is not null && Longitude is not null;
 
     public bool IsEmpty =>

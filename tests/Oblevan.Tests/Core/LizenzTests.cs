@@ -52,7 +52,8 @@ public class LizenzTests
         inhaber.Deactivate();
         SeatRules.EnsureRoom(solo, [inhaber], Heute);
         Assert.Equal(0, SeatRules.Belegt([inhaber]));
-        SeatRules.EnsureRoom(new Licence([new LicenceGrant("Team", null, null, null)]), [inhaber], Heute);
+        SeatRules.EnsureRoom(new Licence([new LicenceGrant("Team", null, null, null)]),
+            [Employee.Create(firma, "Ben"), Employee.Create(firma, "Cem")], Heute);
     }
 
     [Fact]
