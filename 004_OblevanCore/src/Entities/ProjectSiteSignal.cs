@@ -129,9 +129,9 @@ public class ProjectSiteSignal : IAuditable, ITenantScoped
     public void MarkAsLearned(Guid employeeId, DateTimeOffset at)
     {
         // Learning always goes through Confirm, so a learned signal carries a confirmer and a
-        // confirmation time.
-        Origin = "learned";
+        // confirmation time. Confirm runs first, so a refused confirmer leaves the origin as it was.
         Confirm(employeeId, at);
+        Origin = "learned";
     }
 
     /// <summary>

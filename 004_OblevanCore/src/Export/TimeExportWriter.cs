@@ -156,12 +156,18 @@ public static class TimeExportWriter
     }
 
     /// <summary>Setzt einen Wert in Anfuehrungszeichen, sobald er den
-    /// Trenner, ein Anfuehrungszeichen oder ein Zeilenende enthaelt.</summary>
+    /// Trenner, ein Anfuehrungszeichen oder ein Zeilenende enthaelt. Ein Wert,
+    /// den eine Tabellenkalkulation als Formel liest, bekommt ein Hochkomma davor.</summary>
     private static string Quoted(string wert)
     {
         // Only the semicolon separator forces quoting, so commas stay bare. Inner quotes are
         // doubled, so Say "hi" becomes "Say ""hi""". A null value would throw here, which is why
-        // Project and Note are passed in as empty strings.
+        // Project and Note are passed in as empty strings. A leading =, +, -, @, tab or carriage
+        // return would start a formula, so "=1+2" is written as '=1+2.
+        if (wert.Length > 0 && "=+-@\t\r".Contains(wert[0]))
+        {
+            wert = "'" + wert;
+        }
         if (!wert.Contains(CsvSeparator) && !wert.Contains('\"') && !wert.Contains('\r') && !wert.Contains('\n'))
         {
             return wert;
@@ -210,12 +216,15 @@ public static class TimeExportWriter
     public static string FileName(TimeExportContext context, string endung)
     {
         ArgumentNullException.ThrowIfNull(context);
-        var von = context.Query.From?.ToUniversalTime().ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) ?? "offen";
+        var von = context.Query.From is { } anfang
+            ? TimeZoneInfo.ConvertTime(anfang, context.Zone).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture)
+            : "offen";
         // To is taken as the exclusive end, so one day is subtracted to name the last included
-        // day: a To at midnight UTC on the first of a month names the last day of the month
-        // before. Both dates are in UTC, not in context.Zone.
-        var bis = context.Query.To?.ToUniversalTime().AddDays(-1).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture)
-                  ?? "offen";
+        // day: a To at midnight on the first of a month names the last day of the month before.
+        // Both dates are in context.Zone, as the rows are.
+        var bis = context.Query.To is { } ende
+            ? TimeZoneInfo.ConvertTime(ende, context.Zone).AddDays(-1).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture)
+            : "offen";
         return $"oblevan-zeiten-{von}-{bis}.{endung}";
     }
 }

@@ -93,10 +93,10 @@ public static class TimeReportBuilder
         }
 
         // To is printed one day earlier, as an exclusive end. For example, From 01.03 and To 01.04
-        // prints "01.03.… bis 31.03.…". Both bounds are formatted in UTC, not in context.Zone.
+        // prints "01.03.… bis 31.03.…". Both bounds are formatted in context.Zone, as the rows are.
         string period = range
-            ? context.Query.From!.Value.ToUniversalTime().ToString("dd.MM.yyyy", System.Globalization.CultureInfo.InvariantCulture) + " bis "
-              + context.Query.To!.Value.ToUniversalTime().AddDays(-1).ToString("dd.MM.yyyy", System.Globalization.CultureInfo.InvariantCulture)
+            ? TimeZoneInfo.ConvertTime(context.Query.From!.Value, context.Zone).ToString("dd.MM.yyyy", System.Globalization.CultureInfo.InvariantCulture) + " bis "
+              + TimeZoneInfo.ConvertTime(context.Query.To!.Value, context.Zone).AddDays(-1).ToString("dd.MM.yyyy", System.Globalization.CultureInfo.InvariantCulture)
             : "alle Einträge";
 
         return new TimeReport(

@@ -43,8 +43,8 @@ public static class TargetHours
             return TimeSpan.Zero;
 
         var first = DateOnly.FromDateTime(TimeZoneInfo.ConvertTime(from, zone).Date);
-        // Der letzte einbezogene Tag – einen Tag vor dem Ende.
-        var last = DateOnly.FromDateTime(TimeZoneInfo.ConvertTime(to.AddDays(-1), zone).Date);
+        // Der letzte einbezogene Tag – der Tag des letzten Augenblicks vor dem Ende.
+        var last = DateOnly.FromDateTime(TimeZoneInfo.ConvertTime(to.AddTicks(-1), zone).Date);
 
         return ForPeriod(weeklyHours, calendar, first, last);
     }

@@ -99,8 +99,8 @@ public sealed record TransferCode(int Version, string Kind, string Value)
         string? trimmed = text?.Trim();
         if (string.IsNullOrEmpty(trimmed) || trimmed.Length > MaxLength)
             return null;
-        // The prefix matches in any case, so a code typed in capitals still reads.
-        if (!trimmed.StartsWith(Prefix, StringComparison.OrdinalIgnoreCase))
+        // The prefix and its separator match in any case, so a code typed in capitals still reads.
+        if (!trimmed.StartsWith(Prefix + Separator, StringComparison.OrdinalIgnoreCase))
             return null;
 
         // Splitting into at most four parts leaves any further separators inside the value, so

@@ -80,6 +80,11 @@ public sealed record ExchangePackage(
             PruefeMikrosekunden(abwesenheit.DecidedAt, "absences");
             PruefeMikrosekunden(abwesenheit.CreatedAt, "absences");
         }
+        foreach (var zeit in TimeRecords)
+        {
+            PruefeMikrosekunden(zeit.EventTimestamp, "timeRecords");
+            PruefeMikrosekunden(zeit.CreatedAt, "timeRecords");
+        }
 
         // Content rules for each direction run only after every format check has passed.
         ValidateDirection();
@@ -142,10 +147,10 @@ public sealed record ExchangePackage(
         var s = new StringBuilder();
         s.Append("oblevan-exchange\n");
         s.Append(FormatVersion.ToString(CultureInfo.InvariantCulture)).Append('\n');
-        s.Append(Direction).Append('\n');
+        s.Append(Wert(Direction)).Append('\n');
         s.Append(Wert(TenantId)).Append('\n');
-        s.Append(DeviceKey).Append('\n');
-        s.Append(CompanyName).Append('\n');
+        s.Append(Wert(DeviceKey)).Append('\n');
+        s.Append(Wert(CompanyName)).Append('\n');
         s.Append(Wert(GeneratedAt)).Append('\n');
         s.Append(Wert(Period.From)).Append('|').Append(Wert(Period.To)).Append('\n');
         // The summary figures are written as given and are not checked against the list lengths.
@@ -157,21 +162,21 @@ public sealed record ExchangePackage(
 
         foreach (var mitarbeiter in Employees)
         {
-            s.Append("E|").Append(Wert(mitarbeiter.Id)).Append('|').Append(mitarbeiter.Name).Append('|')
-                .Append(Wert(mitarbeiter.Email)).Append('|').Append(mitarbeiter.Role).Append('|')
+            s.Append("E|").Append(Wert(mitarbeiter.Id)).Append('|').Append(Wert(mitarbeiter.Name)).Append('|')
+                .Append(Wert(mitarbeiter.Email)).Append('|').Append(Wert(mitarbeiter.Role)).Append('|')
                 .Append(Wert(mitarbeiter.IsActive)).Append('\n');
         }
 
         foreach (var kunde in Customers)
         {
-            s.Append("K|").Append(Wert(kunde.Id)).Append('|').Append(kunde.Name).Append('|')
+            s.Append("K|").Append(Wert(kunde.Id)).Append('|').Append(Wert(kunde.Name)).Append('|')
                 .Append(Wert(kunde.Number)).Append('|').Append(Wert(kunde.Email)).Append('|')
                 .Append(Wert(kunde.Phone)).Append('|').Append(Wert(kunde.IsActive)).Append('\n');
         }
 
         foreach (var projekt in Projects)
         {
-            s.Append("P|").Append(Wert(projekt.Id)).Append('|').Append(projekt.Name).Append('|')
+            s.Append("P|").Append(Wert(projekt.Id)).Append('|').Append(Wert(projekt.Name)).Append('|')
                 .Append(Wert(projekt.Code)).Append('|').Append(Wert(projekt.CustomerId)).Append('|')
                 .Append(Wert(projekt.IsActive)).Append('\n');
         }
@@ -179,8 +184,8 @@ public sealed record ExchangePackage(
         foreach (var zeit in TimeRecords)
         {
             s.Append("Z|").Append(Wert(zeit.Id)).Append('|').Append(Wert(zeit.EmployeeId)).Append('|')
-                .Append(zeit.EventType).Append('|').Append(Wert(zeit.EventTimestamp)).Append('|')
-                .Append(zeit.TimeSource).Append('|').Append(Wert(zeit.Note)).Append('|')
+                .Append(Wert(zeit.EventType)).Append('|').Append(Wert(zeit.EventTimestamp)).Append('|')
+                .Append(Wert(zeit.TimeSource)).Append('|').Append(Wert(zeit.Note)).Append('|')
                 .Append(Wert(zeit.ProjectId)).Append('|')
                 .Append(zeit.Version.ToString(CultureInfo.InvariantCulture)).Append('|')
                 .Append(Wert(zeit.Checksum)).Append('|').Append(Wert(zeit.CreatedAt)).Append('\n');
@@ -189,18 +194,18 @@ public sealed record ExchangePackage(
         foreach (var signal in SiteSignals)
         {
             s.Append("S|").Append(Wert(signal.Id)).Append('|').Append(Wert(signal.ProjectId)).Append('|')
-                .Append(signal.Kind).Append('|').Append(Wert(signal.Ssid)).Append('|')
+                .Append(Wert(signal.Kind)).Append('|').Append(Wert(signal.Ssid)).Append('|')
                 .Append(Wert(signal.Bssid)).Append('|').Append(Wert(signal.Latitude)).Append('|')
                 .Append(Wert(signal.Longitude)).Append('|').Append(Wert(signal.RadiusMeters)).Append('|')
-                .Append(signal.Origin).Append('|').Append(Wert(signal.IsActive)).Append('\n');
+                .Append(Wert(signal.Origin)).Append('|').Append(Wert(signal.IsActive)).Append('\n');
         }
 
         foreach (var abwesenheit in Abwesenheiten)
         {
             s.Append("A|").Append(Wert(abwesenheit.Id)).Append('|').Append(Wert(abwesenheit.EmployeeId)).Append('|')
-                .Append(abwesenheit.Kind).Append('|').Append(Tag(abwesenheit.FirstDay)).Append('|')
+                .Append(Wert(abwesenheit.Kind)).Append('|').Append(Tag(abwesenheit.FirstDay)).Append('|')
                 .Append(Tag(abwesenheit.LastDay)).Append('|').Append(Wert(abwesenheit.Note)).Append('|')
-                .Append(abwesenheit.Status).Append('|').Append(Wert(abwesenheit.DecidedBy)).Append('|')
+                .Append(Wert(abwesenheit.Status)).Append('|').Append(Wert(abwesenheit.DecidedBy)).Append('|')
                 .Append(Wert(abwesenheit.DecidedAt)).Append('|').Append(Wert(abwesenheit.CreatedAt)).Append('\n');
         }
 
@@ -217,7 +222,8 @@ public sealed record ExchangePackage(
     /// <summary>
     /// Null and an empty string both become an empty field. A DateTimeOffset is turned into UTC
     /// first, so the same instant with a different offset gives the same text. Booleans become 1 or
-    /// 0.
+    /// 0. In text, a backslash, the field separator and line ends are escaped with a backslash, so
+    /// a value cannot shift the fields after it; text without them stays as it is.
     /// </summary>
     private static string Wert(object? wert) =>
         wert switch
@@ -226,7 +232,7 @@ public sealed record ExchangePackage(
             DateTimeOffset zeit => zeit.ToUniversalTime().ToString("O", CultureInfo.InvariantCulture),
             Guid kennung => kennung.ToString("D", CultureInfo.InvariantCulture),
             bool ja => ja ? "1" : "0",
-            string text => text,
+            string text => text.Replace("\\", "\\\\").Replace("|", "\\|").Replace("\n", "\\n").Replace("\r", "\\r"),
             IFormattable formatierbar => formatierbar.ToString(null, CultureInfo.InvariantCulture),
             _ => wert.ToString() ?? string.Empty,
         };

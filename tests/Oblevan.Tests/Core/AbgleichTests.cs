@@ -61,6 +61,15 @@ public class AbgleichTests
     }
 
     [Fact]
+    public void Die_feste_Form_haelt_Trenner_im_Text_auseinander()
+    {
+        ExchangePackage Paket(string name, string? email) => new(ExchangePackage.CurrentFormatVersion, "to_device", Firma, "PHONE-1",
+            "Meier", Jetzt, ExchangePeriod.None, [new ExchangeEmployee(Person, name, email, "Member", true)], [], [], [],
+            new ExchangeSummary(1, 0, 0, 0, 0), []);
+        Assert.NotEqual(Paket("Anna|a@b", null).Canonical(), Paket("Anna", "a@b|").Canonical());
+    }
+
+    [Fact]
     public void Ein_Zeitraum_der_einen_gebuchten_schneidet_ist_ein_Konflikt()
     {
         SyncOutcome erst = Abgleich([], Eintrag("ClockIn", "2026-03-02T08:00:00Z"), Eintrag("ClockOut", "2026-03-02T12:00:00Z"));

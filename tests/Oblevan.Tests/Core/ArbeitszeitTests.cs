@@ -67,6 +67,9 @@ public class ArbeitszeitTests
         var zone = TimeZoneInfo.Utc;
         Assert.Equal(TimeSpan.FromMinutes(1386), TargetHours.ForPeriod(38.5m, kalender, zone,
             DateTimeOffset.Parse("2026-04-01T00:00:00Z"), DateTimeOffset.Parse("2026-04-08T00:00:00Z")));
+        // Ein Arbeitstag von morgens bis abends zaehlt ganz.
+        Assert.Equal(TimeSpan.FromMinutes(462), TargetHours.ForPeriod(38.5m, kalender, zone,
+            DateTimeOffset.Parse("2026-04-01T08:00:00Z"), DateTimeOffset.Parse("2026-04-01T17:00:00Z")));
 
         Assert.Throws<ValidationException>(() => kalender.EnsureValid([new Holiday(new DateOnly(2026, 1, 6), "doppelt")]));
         Assert.Throws<ValidationException>(() => kalender.EnsureValid(

@@ -22,18 +22,23 @@ public class ExportTests
         [
             new(Guid.NewGuid(), DateTimeOffset.Parse("2026-03-02T07:00:00Z"), Guid.NewGuid(), "Anna", projekt, "Bau; Nord",
                 "ClockIn", "mobile_app", "sagt \"hallo\"", "Synced", 1),
+            new(Guid.NewGuid(), DateTimeOffset.Parse("2026-03-02T15:00:00Z"), Guid.NewGuid(), "Anna", null, null,
+                "ClockOut", "mobile_app", "=1+2", "Synced", 1),
         ];
-        var kontext = Kontext(new TimeRecordQuery(DateTimeOffset.Parse("2026-03-01T00:00:00Z"), DateTimeOffset.Parse("2026-04-01T00:00:00Z")));
+        // Der Maerz in Berlin: von Mitternacht am 1. bis Mitternacht am 1. April.
+        var kontext = Kontext(new TimeRecordQuery(DateTimeOffset.Parse("2026-02-28T23:00:00Z"), DateTimeOffset.Parse("2026-03-31T22:00:00Z")));
 
         TimeExportFile csv = TimeExportWriter.Write(zeilen, "Csv", kontext);
         string[] csvZeilen = csv.Text.TrimStart('\uFEFF').Split("\r\n");
         Assert.Equal("Datum;Uhrzeit;Mitarbeiter;Projekt;Art;Herkunft;Notiz;Abgleich", csvZeilen[0]);
         Assert.Equal("02.03.2026;08:00:00;Anna;\"Bau; Nord\";ClockIn;mobile_app;\"sagt \"\"hallo\"\"\";Synced", csvZeilen[1]);
-        Assert.EndsWith(".csv", csv.FileName);
+        // Eine Notiz, die eine Tabellenkalkulation als Formel liest, bleibt Text.
+        Assert.Equal("02.03.2026;16:00:00;Anna;;ClockOut;mobile_app;'=1+2;Synced", csvZeilen[2]);
+        Assert.Equal("oblevan-zeiten-2026-03-01-2026-03-31.csv", csv.FileName);
 
         using JsonDocument json = JsonDocument.Parse(TimeExportWriter.Write(zeilen, "Json", kontext).Text);
         Assert.Equal("oblevan-times", json.RootElement.GetProperty("format").GetString());
-        Assert.Equal(1, json.RootElement.GetProperty("recordCount").GetInt32());
+        Assert.Equal(2, json.RootElement.GetProperty("recordCount").GetInt32());
         JsonElement satz = json.RootElement.GetProperty("records")[0];
         Assert.Equal("2026-03-02T07:00:00.0000000+00:00", satz.GetProperty("eventTimestamp").GetString());
         Assert.Equal(projekt, satz.GetProperty("projectId").GetGuid());
@@ -72,7 +77,7 @@ public class ExportTests
         Assert.Equal("02.03.2026", bericht.Rows[0].Day);
         Assert.Equal("08:00", bericht.Rows[0].Time);
         Assert.Equal("–", bericht.Rows[0].Project);
-        Assert.Equal("01.03.2026 bis 05.03.2026", bericht.Period);
+        Assert.Equal("02.03.2026 bis 06.03.2026", bericht.Period);
 
         TimeReport offen = TimeReportBuilder.Build(zeiten, new Dictionary<Guid, Employee>(), new Dictionary<Guid, string>(),
             WorkRules.From(40m, 30m), WorkCalendar.OhneFeiertage, Kontext(new TimeRecordQuery()));

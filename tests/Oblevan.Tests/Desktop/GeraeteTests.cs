@@ -69,7 +69,7 @@ public class GeraeteTests
         await seite.EinlesenCommand.ExecuteAsync(null);
         Assert.StartsWith("2 uebernommen, 0 schon bekannt, 1 abgewiesen, 0 Konflikt(e)", seite.Meldung);
 
-        rechner.Dateien.Zulesen = rechner.DateiVomTelefon(telefon, [kommen, kommen with { Id = Guid.NewGuid(), EventTimestamp = DateTimeOffset.UtcNow.AddHours(1) }]);
+        rechner.Dateien.Zulesen = rechner.DateiVomTelefon(telefon, [kommen, kommen with { Id = Guid.NewGuid(), EventTimestamp = new DateTimeOffset(DateTime.UtcNow.Date.AddDays(2)) }]);
         await seite.EinlesenCommand.ExecuteAsync(null);
         Assert.StartsWith("0 uebernommen, 1 schon bekannt, 0 abgewiesen, 1 Konflikt(e)", seite.Meldung);
 
