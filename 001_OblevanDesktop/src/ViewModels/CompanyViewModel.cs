@@ -85,8 +85,10 @@ public sealed partial class CompanyViewModel : PageViewModel
         Name = host.CompanyName ?? string.Empty;
         }
 
-    public CompanyViewModel() : this(null!)
+    public CompanyViewModel()
         {
+        _host = null!;
+        _zwischenablage = () => null!;
         }
 
     public override string Title => "Firma";

@@ -38,7 +38,7 @@ public sealed partial class ConflictsViewModel : PageViewModel
         _host = host;
     }
 
-    public ConflictsViewModel() : this(null!) { }
+    public ConflictsViewModel() { _host = null!; }
 
     public override string Title => "Konflikte";
 
@@ -84,14 +84,14 @@ public sealed partial class ConflictsViewModel : PageViewModel
                 {
                     await dienste.GetRequiredService<ISyncService>().ResolveConflictAsync(
                         konflikt.Id, aufloesung, Reason);
-                }),
-                "Entschieden."))
+                })))
         {
             // Selection and reason are cleared and the list reloaded only when RunAsync reports
             // success. On failure both stay for another try.
             Selected = null;
             Reason = null;
             await LoadAsync();
+            Status = "Entschieden.";
         }
     }
 

@@ -34,7 +34,7 @@ public sealed partial class CustomersViewModel : PageViewModel
         _host = host;
     }
 
-    public CustomersViewModel() : this(null) { }
+    public CustomersViewModel() { }
 
     public override string Title => "Kunden";
     public override string Description => "Auftraggeber, auf deren Projekte Zeiten gebucht werden.";
@@ -108,11 +108,12 @@ public sealed partial class CustomersViewModel : PageViewModel
 
                 await stammdaten.SaveChangesAsync();
             });
-        }, "Gespeichert."))
+        }))
         {
             // Reload only when RunAsync reports success, so a failed save leaves the editor's
             // input in place.
             await LoadAsync();
+            Status = "Gespeichert.";
         }
     }
 
@@ -129,12 +130,13 @@ public sealed partial class CustomersViewModel : PageViewModel
                 (await stammdaten.FindCustomerAsync(Selected.Id))?.Deactivate();
                 await stammdaten.SaveChangesAsync();
             });
-        }, "Der Kunde ist deaktiviert."))
+        }))
         {
             // The overview lists only active customers, so the deactivated one drops out; the
             // editor is cleared so it no longer shows that customer.
             Neu();
             await LoadAsync();
+            Status = "Der Kunde ist deaktiviert.";
         }
     }
 
@@ -151,16 +153,18 @@ public sealed partial class CustomersViewModel : PageViewModel
                 (await stammdaten.FindCustomerAsync(Selected.Id))?.Activate();
                 await stammdaten.SaveChangesAsync();
             });
-        }, "Der Kunde ist wieder aktiviert."))
+        }))
         {
             await LoadAsync();
+            Status = "Der Kunde ist wieder aktiviert.";
         }
     }
 
     partial void OnSelectedChanged(Customer? value)
     {
-        // A null selection leaves the fields as they are; Neu clears them itself.
-        if (value is null) { return; }
+        // A null selection leaves the fields as they are; Neu clears them itself. Only the editor
+        // title changes.
+        if (value is null) { OnPropertyChanged(nameof(EditorTitel)); return; }
         Name = value.Name;
         Number = value.Number;
         Email = value.Email;

@@ -78,7 +78,12 @@ public sealed partial class DevicesViewModel : PageViewModel
     private string Person(Guid? employeeId)
         => employeeId.HasValue && _personen.TryGetValue(employeeId.Value, out string? name) ? name : "den Betrieb";
 
-    public DevicesViewModel() : this(null) { }
+    public DevicesViewModel()
+    {
+        Plattformen = new ReadOnlyCollection<string>([.. DevicePlatforms.All.OrderBy(plattform => plattform, StringComparer.Ordinal)]);
+        _host = null!;
+        _auswahl = static () => null;
+    }
 
     public DevicesViewModel(DesktopHost? host, Func<IDateiauswahl?>? auswahl = null)
     {
@@ -139,9 +144,10 @@ public sealed partial class DevicesViewModel : PageViewModel
     private async Task BindenAsync()
     {
         if (await RunAsync(() => _host.Scopes.UseAsync(async dienste => await dienste.GetRequiredService<ISyncService>()
-                .BindDeviceAsync(Key, Name, Platform, null, Employee?.Id)), "Das Gerät ist gebunden."))
+                .BindDeviceAsync(Key, Name, Platform, null, Employee?.Id))))
         {
             await LoadAsync();
+            Status = "Das Gerät ist gebunden.";
         }
     }
 
@@ -158,10 +164,10 @@ public sealed partial class DevicesViewModel : PageViewModel
         // device is released.
         Device geraet = Selected;
         if (await RunAsync(() => _host.Scopes.UseAsync(async dienste => await dienste.GetRequiredService<ISyncService>()
-                .UnbindDeviceAsync(geraet.Id, UnbindReason ?? "Vom Einzelplatz gelöst."))
-                , "Das Gerät ist gelöst."))
+                .UnbindDeviceAsync(geraet.Id, UnbindReason ?? "Vom Einzelplatz gelöst."))))
         {
             await LoadAsync();
+            Status = "Das Gerät ist gelöst.";
         }
     }
 
@@ -170,10 +176,10 @@ public sealed partial class DevicesViewModel : PageViewModel
     {
         if (await RunAsync(() => _host.Scopes.UseAsync(async dienste => await dienste.GetRequiredService<ISyncService>()
                 .HandoverDeviceAsync(HandoverKey, HandoverName, HandoverPlatform,
-                    HandoverRecords, HandoverMinutes, Employee?.Id)),
-                "Die Übergabe ist gebucht."))
+                    HandoverRecords, HandoverMinutes, Employee?.Id))))
         {
             await LoadAsync();
+            Status = "Die Übergabe ist gebucht.";
         }
     }
 

@@ -37,8 +37,10 @@ public sealed partial class EmployeesViewModel : PageViewModel
         _host = host;
     }
 
-    public EmployeesViewModel() : this(null!)
+    public EmployeesViewModel()
     {
+        Rollen = [.. Roles.All.OrderBy(rolle => rolle, StringComparer.Ordinal)];
+        _host = null!;
     }
 
     public override string Title => "Mitarbeiter";
@@ -139,10 +141,11 @@ public sealed partial class EmployeesViewModel : PageViewModel
 
                 await stammdaten.SaveChangesAsync();
             });
-        }, "Gespeichert."))
+        }))
         {
             // Reloads only when RunAsync reports success.
             await LoadAsync();
+            Status = "Gespeichert.";
         }
     }
 
@@ -160,11 +163,12 @@ public sealed partial class EmployeesViewModel : PageViewModel
                 (await stammdaten.FindEmployeeAsync(Selected.Id))?.Deactivate();
                 await stammdaten.SaveChangesAsync();
             });
-        }, "Der Mitarbeiter ist deaktiviert."))
+        }))
         {
             // Clears the editor so the deactivated employee does not stay selected.
             Neu();
             await LoadAsync();
+            Status = "Der Mitarbeiter ist deaktiviert.";
         }
     }
 
@@ -188,16 +192,22 @@ public sealed partial class EmployeesViewModel : PageViewModel
                 (await stammdaten.FindEmployeeAsync(Selected.Id))?.Activate();
                 await stammdaten.SaveChangesAsync();
             });
-        }, "Der Mitarbeiter ist wieder aktiviert."))
+        }))
         {
             await LoadAsync();
+            Status = "Der Mitarbeiter ist wieder aktiviert.";
         }
     }
 
     partial void OnSelectedChanged(Employee? value)
     {
-        // A null selection leaves the fields as they are, because Neu clears them itself.
-        if (value is null) return;
+        // A null selection leaves the fields as they are, because Neu clears them itself; only
+        // the editor title changes.
+        if (value is null)
+        {
+            OnPropertyChanged(nameof(EditorTitel));
+            return;
+        }
 
         Name = value.Name;
         Email = value.Email;

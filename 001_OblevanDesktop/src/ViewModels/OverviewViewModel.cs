@@ -40,7 +40,6 @@ public sealed partial class OverviewViewModel : PageViewModel
 
     /// <summary>Der Entwurfszeit-Konstruktor.</summary>
     public OverviewViewModel()
-        : this(null)
     {
     }
 

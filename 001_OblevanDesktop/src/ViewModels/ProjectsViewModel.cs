@@ -206,7 +206,7 @@ public sealed partial class ProjectsViewModel : PageViewModel
                 Address.Load(anschrift);
                 await stammdaten.SaveChangesAsync();
             });
-        }, "Gespeichert.");
+        });
 
         if (gespeichert)
         {
@@ -215,6 +215,7 @@ public sealed partial class ProjectsViewModel : PageViewModel
             // the list.
             await LoadAsync();
             await LoadSignalsAsync();
+            Status = "Gespeichert.";
         }
     }
 
@@ -236,12 +237,13 @@ public sealed partial class ProjectsViewModel : PageViewModel
                 projekt?.Deactivate();
                 await stammdaten.SaveChangesAsync();
             });
-        }, "Das Projekt ist deaktiviert."))
+        }))
         {
             // After deactivation the editor is reset to a new project. After reactivation the
             // selection is kept.
             Neu();
             await LoadAsync();
+            Status = "Das Projekt ist deaktiviert.";
         }
     }
 
@@ -263,9 +265,10 @@ public sealed partial class ProjectsViewModel : PageViewModel
                 projekt?.Activate();
                 await stammdaten.SaveChangesAsync();
             });
-        }, "Das Projekt ist wieder aktiviert."))
+        }))
         {
             await LoadAsync();
+            Status = "Das Projekt ist wieder aktiviert.";
         }
     }
 
@@ -299,6 +302,13 @@ public sealed partial class ProjectsViewModel : PageViewModel
         {
             var liste = await _host!.Scopes.UseAsync(dienste =>
                 dienste.GetRequiredService<IMasterDataStore>().ListSiteSignalsAsync(projekt.Id, includeInactive: true));
+
+            // A list that arrives after another project, or none, was selected is dropped, so it
+            // never replaces the list of the current selection.
+            if (Selected?.Id != projekt.Id)
+            {
+                return;
+            }
 
             var ergebnis = new ObservableCollection<ProjectSiteSignal>();
             foreach (var signal in liste)
@@ -380,9 +390,10 @@ public sealed partial class ProjectsViewModel : PageViewModel
                 aktuell?.Deactivate();
                 await stammdaten.SaveChangesAsync();
             });
-        }, "Das Signal ist deaktiviert."))
+        }))
         {
             await LoadSignalsAsync();
+            Status = "Das Signal ist deaktiviert.";
         }
     }
 
@@ -398,7 +409,7 @@ public sealed partial class ProjectsViewModel : PageViewModel
                 stammdaten.AddSiteSignal(bauen());
                 await stammdaten.SaveChangesAsync();
             });
-        }, "Das Signal ist gespeichert."))
+        }))
         {
             // The input fields are cleared only after a successful save, so rejected input remains
             // for correction.
@@ -408,6 +419,7 @@ public sealed partial class ProjectsViewModel : PageViewModel
             NewLongitude = null;
             NewRadius = null;
             await LoadSignalsAsync();
+            Status = "Das Signal ist gespeichert.";
         }
     }
 

@@ -15,8 +15,8 @@ public sealed partial class SetupViewModel : PageViewModel
 
     /// <summary>Der Entwurfszeit-Konstruktor.</summary>
     public SetupViewModel()
-        : this(null, () => { })
     {
+        _nachEinrichtung = () => { };
     }
 
     /// <summary>Erstellt die Einrichtung.</summary>

@@ -52,8 +52,9 @@ public sealed partial class TimesViewModel : PageViewModel
     }
 
     public TimesViewModel()
-        : this(null!)
     {
+        _host = null!;
+        _auswahl = () => null;
     }
 
     public override string Title => "Zeiten";

@@ -14,8 +14,12 @@ public class StammdatenTests
         var seite = rechner.Geladen<EmployeesViewModel>();
         var inhaberin = Assert.Single(seite.Items);
 
-        // In Solo belegt die Inhaberin den einen Platz.
+        // In Solo belegt die Inhaberin den einen Platz. "Neu" nach der Auswahl meldet den neuen Titel.
+        seite.Selected = inhaberin;
+        var gemeldet = new List<string?>();
+        seite.PropertyChanged += (_, e) => gemeldet.Add(e.PropertyName);
         seite.NeuCommand.Execute(null);
+        Assert.Contains(nameof(seite.EditorTitel), gemeldet);
         seite.Name = "Ben Berger";
         await seite.SpeichernCommand.ExecuteAsync(null);
         Assert.Contains("Ihre Lizenz umfasst", seite.Error);
@@ -105,6 +109,7 @@ public class StammdatenTests
         await seite.SpeichernCommand.ExecuteAsync(null);
         var laden = Assert.Single(seite.Items);
         Assert.Equal((true, "Freising"), (laden.AtCustomer, laden.Address.City));
+        Assert.Equal("Gespeichert.", seite.Status);
 
         seite.NeuCommand.Execute(null);
         seite.Name = "Neubau Nord";
