@@ -85,8 +85,9 @@ public static class ExcelReportWriter
         Dauer(blatt.Cell(zeile, 6), report.Total.Net, fett: true);
         Dauer(blatt.Cell(zeile, 7), report.TotalBalance, fett: true);
 
-        // Filter und fixierte Kopfzeile, damit die Datei sofort sortierfähig ist.
-        blatt.Range(Kopfzeile, 1, zeile, spalten.Length).SetAutoFilter();
+        // Filter und fixierte Kopfzeile, damit die Datei sofort sortierfähig ist. Die Summenzeile
+        // steht unter dem Filter und wird nicht mitsortiert.
+        blatt.Range(Kopfzeile, 1, zeile - 1, spalten.Length).SetAutoFilter();
         // Freezing six rows keeps both the title block and the column headers in view.
         blatt.SheetView.FreezeRows(Kopfzeile);
         blatt.Columns(1, spalten.Length).AdjustToContents();

@@ -350,9 +350,10 @@ public sealed class SyncService : ISyncService
 
         foreach (var abwesenheit in neu)
         {
-            // Gegen den ganzen Bestand der Person: zwei Unterlagen fuer denselben Tag waeren widerspruechlich.
+            // Gegen den ganzen Bestand der Person und die anderen neuen der Datei: zwei Unterlagen fuer
+            // denselben Tag waeren widerspruechlich.
             var bestand = await _context.Absences.Where(vorhanden => vorhanden.EmployeeId == abwesenheit.EmployeeId).ToListAsync(cancellationToken);
-            AbsenceRules.EnsureNoOverlap(bestand, abwesenheit);
+            AbsenceRules.EnsureNoOverlap(bestand.Concat(neu), abwesenheit);
         }
 
         return neu;
