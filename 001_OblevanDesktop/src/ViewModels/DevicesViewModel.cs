@@ -27,7 +27,9 @@ public sealed partial class DevicesViewModel : PageViewModel
     public override string Description => "Welches Handy dazugehört - und der Austausch der Zeiten.";
 
     /// <summary>Die bekannten Plattformen.</summary>
-    public IReadOnlyList<string> Plattformen { get; }
+    public IReadOnlyList<string> Plattformen { get; } =
+        // Ordinal sorting keeps the platform order independent of the user's culture.
+        new ReadOnlyCollection<string>([.. DevicePlatforms.All.OrderBy(plattform => plattform, StringComparer.Ordinal)]);
 
     /// <summary>
     /// Alle gebundenen (aktiven) Geraete. Sind es mehrere, nennt der Hinweis alle.
@@ -80,17 +82,12 @@ public sealed partial class DevicesViewModel : PageViewModel
 
     public DevicesViewModel()
     {
-        Plattformen = new ReadOnlyCollection<string>([.. DevicePlatforms.All.OrderBy(plattform => plattform, StringComparer.Ordinal)]);
         _host = null!;
         _auswahl = static () => null;
     }
 
     public DevicesViewModel(DesktopHost? host, Func<IDateiauswahl?>? auswahl = null)
     {
-        List<string> liste = [];
-        // Ordinal sorting keeps the platform order independent of the user's culture.
-        liste.AddRange(DevicePlatforms.All.OrderBy(plattform => plattform, StringComparer.Ordinal));
-        Plattformen = new ReadOnlyCollection<string>(liste);
         ArgumentNullException.ThrowIfNull(host);
         _host = host;
         // Without a file picker the factory yields null, and both file commands report that it is

@@ -32,21 +32,19 @@ public sealed partial class EmployeesViewModel : PageViewModel
 
     public EmployeesViewModel(DesktopHost host)
     {
-        Rollen = [.. Roles.All.OrderBy(rolle => rolle, StringComparer.Ordinal)];
         ArgumentNullException.ThrowIfNull(host);
         _host = host;
     }
 
     public EmployeesViewModel()
     {
-        Rollen = [.. Roles.All.OrderBy(rolle => rolle, StringComparer.Ordinal)];
         _host = null!;
     }
 
     public override string Title => "Mitarbeiter";
     public override string Description => "Wer im Betrieb arbeitet und welche Rolle er hat.";
 
-    public IReadOnlyList<string> Rollen { get; }
+    public IReadOnlyList<string> Rollen { get; } = [.. Roles.All.OrderBy(rolle => rolle, StringComparer.Ordinal)];
 
     public string EditorTitel => Selected is null
         ? "Neuen Mitarbeiter anlegen"
