@@ -3,7 +3,7 @@ using Oblevan.Core.Exceptions;
 namespace Oblevan.Core.Accounts;
 
 /// <summary>
-///     <b>Was für Anmeldename und Kennwort eines Portalkontos gilt</b> (ADR-026).
+///     <b>Was für Anmeldename und Kennwort eines Portalkontos gilt</b>.
 /// </summary>
 /// <remarks>
 ///     Ein neues Konto und ein neues Kennwort werden auf Länge geprüft; eine Anmeldung nur darauf, dass die Adresse

@@ -3,7 +3,7 @@ using System.Collections.Frozen;
 namespace Oblevan.Core.Constants;
 
 /// <summary>
-///     Welche Richtung ein Datenpaket hat, das von Hand ausgetauscht wird – <c>ADR-013</c>, <c>SPEC.md</c> §4.3.
+///     Welche Richtung ein Datenpaket hat, das von Hand ausgetauscht wird.
 /// </summary>
 public static class ExchangeDirections
 {

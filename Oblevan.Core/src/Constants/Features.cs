@@ -8,7 +8,7 @@ namespace Oblevan.Core.Constants;
 /// </summary>
 public static class Features
 {
-    // Der Kern (ADR-002).
+    // Der Kern.
     /// <summary>Die Erfassung selbst.</summary>
     public const string TimeTracking = "TimeTracking";
 
@@ -33,7 +33,7 @@ public static class Features
     /// <summary>Anmeldung mit Fingerabdruck oder Gesicht.</summary>
     public const string BiometricLock = "BiometricLock";
 
-    // Der Nachweis (ADR-003).
+    // Der Nachweis.
     /// <summary>Gespeicherte Daten verschlüsseln.</summary>
     public const string EncryptionAtRest = "EncryptionAtRest";
 
@@ -46,7 +46,7 @@ public static class Features
     /// <summary>Ein Konto an bestimmte Geräte binden.</summary>
     public const string DeviceBinding = "DeviceBinding";
 
-    // Das Netz (ADR-004).
+    // Das Netz.
     /// <summary>Stunden gegen den Server abgleichen.</summary>
     public const string ServerSync = "ServerSync";
 
@@ -62,7 +62,7 @@ public static class Features
     /// <summary>Sicherung in der Cloud.</summary>
     public const string CloudBackup = "CloudBackup";
 
-    // Die Auswertungen (ADR-005).
+    // Die Auswertungen.
     /// <summary>Auswertung als CSV.</summary>
     public const string ExportCsv = "ExportCsv";
 
@@ -112,7 +112,7 @@ public static class Features
     /// <summary>Zugangskontrolle.</summary>
     public const string AccessControl = "AccessControl";
 
-    // Die Orte (ADR-006).
+    // Die Orte.
     /// <summary>QR-Code stempeln.</summary>
     public const string QrCheckIn = "QrCheckIn";
 
@@ -128,7 +128,7 @@ public static class Features
     /// <summary>Automatisch stempeln, wenn das Gerät am Arbeitsplatz ankommt.</summary>
     public const string Geofencing = "Geofencing";
 
-    // Die Anpassung (ADR-008).
+    // Die Anpassung.
     /// <summary>Abweichendes Markenbild.</summary>
     public const string WhiteLabel = "WhiteLabel";
 

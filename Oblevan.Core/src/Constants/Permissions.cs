@@ -3,7 +3,7 @@ using System.Collections.Frozen;
 namespace Oblevan.Core.Constants;
 
 /// <summary>
-///     Was eine Zugangsstufe über die feste Rolle hinaus sehen oder herausgeben darf (ADR-013).
+///     Was eine Zugangsstufe über die feste Rolle hinaus sehen oder herausgeben darf.
 /// </summary>
 public static class Permissions
 {

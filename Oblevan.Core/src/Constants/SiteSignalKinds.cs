@@ -2,7 +2,7 @@ using System.Collections.Frozen;
 
 namespace Oblevan.Core.Constants;
 
-/// <summary>Was ein Ortsmerkmal erkennt (ADR-021, HLU-047).</summary>
+/// <summary>Was ein Ortsmerkmal erkennt.</summary>
 public static class SiteSignalKinds
 {
 	/// <summary>Ortskennung eines WLAN-Geräts.</summary>

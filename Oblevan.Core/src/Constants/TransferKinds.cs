@@ -4,7 +4,7 @@ namespace Oblevan.Core.Constants;
 
 /// <summary>Was ein Verbindungsschlüssel überträgt.</summary>
 /// <remarks>
-///     Ein Bestand weist sich mit seinem Schlüssel aus (<c>ADR-013</c>, <c>SPEC.md</c> §4.3). Andere Arten
+///     Ein Bestand weist sich mit seinem Schlüssel aus. Andere Arten
 ///     kommen dazu, sobald es andere gibt.
 /// </remarks>
 public static class TransferKinds

@@ -2,7 +2,7 @@ using Oblevan.Core.Exceptions;
 
 namespace Oblevan.Core.Entities;
 
-/// <summary>Die <b>verrechenbare Arbeit je Kalenderwoche</b> und der <b>Urlaubsanspruch je Jahr</b> (ADR-024).</summary>
+/// <summary>Die <b>verrechenbare Arbeit je Kalenderwoche</b> und der <b>Urlaubsanspruch je Jahr</b>.</summary>
 /// <remarks>
 ///     Zwei Größen, bewusst nichts anderes – <b>kein</b> Pausenprofil, <b>keinerlei</b> Arbeitszeitrecht-Regelwerk. Es gibt
 ///     keine Regelpause, keinen Zuschlag, keine Höchstarbeitszeit. Oblevan hält die verrechenbare Arbeitszeit und den

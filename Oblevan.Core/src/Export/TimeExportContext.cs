@@ -3,8 +3,7 @@ using Oblevan.Core.Services;
 namespace Oblevan.Core.Export;
 
 /// <summary>
-/// Die Metadaten, die mit jedem Export-Erzeugnis mitwandern (EXP-01,
-/// EXP-06, EXP-11).
+/// Die Metadaten, die mit jedem Export-Erzeugnis mitwandern.
 /// </summary>
 /// <remarks>
 /// <para>

@@ -3,7 +3,7 @@ using System.Text;
 namespace Oblevan.Core.Export;
 
 /// <summary>
-/// Das erzeugte Export-Erzeugnis eines Formats (EXP-01, CHP-04):
+/// Das erzeugte Export-Erzeugnis eines Formats:
 /// Inhalt, passender MIME-Typ, sinnvoller Dateiname und die Anzahl der
 /// Datenzeilen für die Erfolgsrückmeldung.
 /// </summary>

@@ -1,7 +1,7 @@
 namespace Oblevan.Core.Export;
 
 /// <summary>
-/// Eine exportierte Zeile der Rohzeitdaten (TIM-08).
+/// Eine exportierte Zeile der Rohzeitdaten.
 /// </summary>
 /// <remarks>
 /// Der Mitarbeiter- und Projektname stehen aufgelöst in der Zeile - nicht nur

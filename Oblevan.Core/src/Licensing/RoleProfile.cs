@@ -1,7 +1,7 @@
 namespace Oblevan.Core.Licensing;
 
 /// <summary>
-/// Was eine Rolle laut Freigabe darf (LIZENZ-05).
+/// Was eine Rolle laut Freigabe darf.
 /// </summary>
 /// <remarks>
 /// Die drei Begriffe der Freigabe stehen im Code als benannte Werte:
@@ -17,7 +17,7 @@ public sealed record RoleProfile(string Role, string Scope,
                                  IReadOnlySet<string> Rights, bool IsReadOnly)
 {
     /// <summary>
-    /// Wahr, wenn diese Rolle Beträge einsehen darf (AUTH-04, LIZENZ-05).
+    /// Wahr, wenn diese Rolle Beträge einsehen darf.
     /// </summary>
     /// <remarks>
     /// Die Anzeigeschicht fragt diese benannte Eigenschaft, nicht den Rechtenamen.
@@ -25,7 +25,7 @@ public sealed record RoleProfile(string Role, string Scope,
     public bool MaySeeAmounts => Rights.Contains("ViewAmounts");
 
     /// <summary>
-    /// Wahr, wenn diese Rolle Finanzdaten exportieren darf (LIZENZ-05).
+    /// Wahr, wenn diese Rolle Finanzdaten exportieren darf.
     /// </summary>
     public bool MayExportFinancial => Rights.Contains("ExportFinancial");
 

@@ -4,7 +4,7 @@ using Oblevan.Core.Exceptions;
 namespace Oblevan.Core.Licensing;
 
 /// <summary>
-/// Die Zuordnung Rolle → Prüfprofil (AUTH-03, LIZENZ-05).
+/// Die Zuordnung Rolle → Prüfprofil.
 /// </summary>
 /// <remarks>
 /// <para>
