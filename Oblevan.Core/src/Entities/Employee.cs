@@ -100,10 +100,10 @@ namespace Oblevan.Core.Entities;
             // fill-ins are never stored. Example: (38, null) checks (38, 30) and stores 38 and
             // null.
             if (weeklyHours is { } stunden)
-                WorkRules.EnsureValid(stunden, vacationDays ?? 30m);
+                WorkRules.EnsureValid(stunden, vacationDays ?? WorkRules.DefaultVacationDays);
 
             if (vacationDays is { } tage)
-                WorkRules.EnsureValid(weeklyHours ?? 40m, tage);
+                WorkRules.EnsureValid(weeklyHours ?? WorkRules.DefaultWeeklyHours, tage);
 
             // Both values are assigned only after validation, so a failed call changes nothing.
             // Null resets that value to the company rule.

@@ -27,7 +27,7 @@ public sealed class WorkCalendar(string region = "none", IEnumerable<Holiday>? o
     public IReadOnlyList<Holiday> Holidays(int year) =>
         _jahre.TryGetValue(year, out var cached)
             ? cached
-            : _jahre[year] = [.. (year < 1583 ? [] : HolidayCalendar.ForYear(Region, year))
+            : _jahre[year] = [.. (year < HolidayCalendar.MinimumYear ? [] : HolidayCalendar.ForYear(Region, year))
                 .Concat(OwnDays.Where(tag => tag.Day.Year == year))
                 .OrderBy(tag => tag.Day)
                 .ThenBy(tag => tag.Name, StringComparer.Ordinal)];

@@ -94,7 +94,7 @@ public sealed record ExchangePackage(
     {
         // A tick is 100 ns, so a whole microsecond is a tick count divisible by 10. For example,
         // 12340 ticks passes and 12345 fails. A null value is not checked.
-        if (wert is { } zeit && zeit.Ticks % 10 != 0)
+        if (wert is { } zeit && zeit.Ticks % TimeSpan.TicksPerMicrosecond != 0)
         {
             throw new ValidationException(feld,
                 "Die Zeitangabe ist feiner als eine Mikrosekunde. Auf dem Geraet liesse sich " +
