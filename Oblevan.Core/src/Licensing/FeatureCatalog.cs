@@ -3,7 +3,7 @@ using System.Collections.Frozen;
 namespace Oblevan.Core.Licensing;
 
 /// <summary>
-/// Texte zu den an <see cref="FeatureNames"/> gereichten Kürzeln - Anzeigename und Fachgruppe.
+/// Texte zu den an <see cref="Constants.Features"/> gereichten Kürzeln - Anzeigename und Fachgruppe.
 /// </summary>
 public static class FeatureCatalog
 {

@@ -47,7 +47,7 @@ internal sealed class WorkTimeline
     {
         // Starts and ends are stored with UTC offset, so all intervals in the timeline carry one
         // offset.
-        var timestamp2 = timestamp.ToUniversalTime();
+        var instant = timestamp.ToUniversalTime();
         var intervalle = new List<WorkInterval>(2);
 
         switch (eventType)
@@ -57,12 +57,12 @@ internal sealed class WorkTimeline
                 {
                     // Kommen zum Kommen: das neue Kommen ersetzt das offene; korrigiert, wenn es
                     // früher liegt.
-                    intervalle.Add(new WorkInterval(employeeId, IntervalKind.Work, timestamp2, DateTimeOffset.MaxValue));
+                    intervalle.Add(new WorkInterval(employeeId, IntervalKind.Work, instant, DateTimeOffset.MaxValue));
                     // Returns here without the IsEmpty check, because an open interval ends at
                     // MaxValue. Commit then overwrites the stored start with this one.
-                    return new TimelineChange(intervalle, IsOutOfOrder: timestamp2 < openSince);
+                    return new TimelineChange(intervalle, IsOutOfOrder: instant < openSince);
                 }
-                intervalle.Add(new WorkInterval(employeeId, IntervalKind.Work, timestamp2, DateTimeOffset.MaxValue));
+                intervalle.Add(new WorkInterval(employeeId, IntervalKind.Work, instant, DateTimeOffset.MaxValue));
                 break;
 
             case "ClockOut":
@@ -73,25 +73,25 @@ internal sealed class WorkTimeline
                 // A break still open at clock-out is closed at the same instant, so no break
                 // outlasts the shift.
                 if (_openBreak.TryGetValue(employeeId, out var breakSince))
-                    intervalle.Add(new WorkInterval(employeeId, IntervalKind.Break, breakSince, timestamp2));
-                intervalle.Add(new WorkInterval(employeeId, IntervalKind.Work, arrivedAt, timestamp2));
+                    intervalle.Add(new WorkInterval(employeeId, IntervalKind.Break, breakSince, instant));
+                intervalle.Add(new WorkInterval(employeeId, IntervalKind.Work, arrivedAt, instant));
                 break;
 
             case "BreakStart":
                 if (!_openBreak.TryGetValue(employeeId, out var breakBegan))
                 {
-                    intervalle.Add(new WorkInterval(employeeId, IntervalKind.Break, timestamp2, DateTimeOffset.MaxValue));
+                    intervalle.Add(new WorkInterval(employeeId, IntervalKind.Break, instant, DateTimeOffset.MaxValue));
                     break;
                 }
                 // Beginn zum Beginn: wie beim Kommen, der neue Beginn ersetzt den offenen.
-                intervalle.Add(new WorkInterval(employeeId, IntervalKind.Break, timestamp2, DateTimeOffset.MaxValue));
-                return new TimelineChange(intervalle, IsOutOfOrder: timestamp2 < breakBegan);
+                intervalle.Add(new WorkInterval(employeeId, IntervalKind.Break, instant, DateTimeOffset.MaxValue));
+                return new TimelineChange(intervalle, IsOutOfOrder: instant < breakBegan);
 
             case "BreakEnd":
                 if (!_openBreak.TryGetValue(employeeId, out var breakStarted))
                     return new TimelineChange(intervalle, IsOutOfOrder: true);
 
-                intervalle.Add(new WorkInterval(employeeId, IntervalKind.Break, breakStarted, timestamp2));
+                intervalle.Add(new WorkInterval(employeeId, IntervalKind.Break, breakStarted, instant));
                 break;
 
             default:
