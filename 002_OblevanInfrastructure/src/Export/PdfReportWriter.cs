@@ -223,10 +223,8 @@ public static class PdfReportWriter
 
     private static string Erstellt(TimeReport report)
     {
-        DateTimeOffset zeit = report.GeneratedAt;
         // Converts to the time zone of the machine running the export, not the reader's time zone.
-        zeit = zeit.ToLocalTime();
-        return zeit.ToString("dd.MM.yyyy HH:mm", CultureInfo.InvariantCulture);
+        return report.GeneratedAt.ToLocalTime().ToString("dd.MM.yyyy HH:mm", CultureInfo.InvariantCulture);
     }
 
     /// <summary>

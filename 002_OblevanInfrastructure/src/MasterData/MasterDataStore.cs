@@ -159,11 +159,9 @@ public sealed class MasterDataStore : IMasterDataStore
             .ToListAsync(cancellationToken);
 
         // id als Tiebreaker, sonst wechselt die Reihenfolge zwischen zwei Aufrufen.
-        var sortiert = new List<ProjectSiteSignal>();
-        sortiert.AddRange(signale
+        return [.. signale
             .OrderBy(s => s.CreatedAt)
-            .ThenBy(s => s.Id));
-        return sortiert;
+            .ThenBy(s => s.Id)];
     }
 
     public void AddSiteSignal(ProjectSiteSignal signal)
@@ -184,13 +182,11 @@ public sealed class MasterDataStore : IMasterDataStore
         var einträge = await _context.TenantHolidays.ToListAsync(cancellationToken);
 
         // SQLite rechnet keine Ordinalvergleiche im ORDER BY.
-        var sortiert = new List<TenantHoliday>();
         // Two holidays on the same day are ordered by name with an ordinal comparison, so the
         // result does not depend on culture.
-        sortiert.AddRange(einträge
+        return [.. einträge
             .OrderBy(tag => tag.Day)
-            .ThenBy(tag => tag.Name, StringComparer.Ordinal));
-        return sortiert;
+            .ThenBy(tag => tag.Name, StringComparer.Ordinal)];
     }
 
     public void AddCompanyHoliday(TenantHoliday holiday)

@@ -76,7 +76,7 @@ internal static class NamingConvention
 
         foreach (var nested in complexType.GetComplexProperties())
         {
-            RenameComplexType((IMutableComplexType)nested.ComplexType);
+            RenameComplexType(nested.ComplexType);
         }
     }
 
