@@ -224,10 +224,8 @@ public sealed class SyncService : ISyncService
             .Where(konflikt => includeResolved || konflikt.Status == "Open")
             .ToListAsync(cancellationToken);
 
-        var sortiert = new List<SyncConflict>();
         // Sorting happens after loading, newest first.
-        sortiert.AddRange(eintraege.OrderByDescending(konflikt => konflikt.CreatedAt));
-        return sortiert;
+        return [.. eintraege.OrderByDescending(konflikt => konflikt.CreatedAt)];
     }
 
     // =====================================================================
@@ -384,9 +382,7 @@ public sealed class SyncService : ISyncService
         }
 
         var eintraege = await _context.SyncConflicts.Where(konflikt => entityIds.Contains(konflikt.EntityId)).ToListAsync(cancellationToken);
-        var sortiert = new List<SyncConflict>();
-        sortiert.AddRange(eintraege.OrderByDescending(konflikt => konflikt.CreatedAt));
-        return sortiert;
+        return [.. eintraege.OrderByDescending(konflikt => konflikt.CreatedAt)];
     }
 
     public async Task<SyncConflict> ResolveConflictAsync(
