@@ -114,7 +114,7 @@ public sealed class TimeExportService : IExportService
             records,
             mitarbeiter.ToDictionary(person => person.Id),
             projektnamen,
-            firmenregeln ?? Oblevan.Core.Entities.WorkRules.From(40m, 30m),
+            firmenregeln ?? Oblevan.Core.Entities.WorkRules.From(Oblevan.Core.Entities.WorkRules.DefaultWeeklyHours, Oblevan.Core.Entities.WorkRules.DefaultVacationDays),
             kalender,
             context);
         // RecordCount is the number of queried raw records.

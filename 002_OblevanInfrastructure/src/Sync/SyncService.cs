@@ -246,7 +246,7 @@ public sealed class SyncService : ISyncService
         var signale = await _context.ProjectSiteSignals.ToListAsync(cancellationToken);
 
         return new ExchangePackage(
-            FormatVersion: 1,
+            FormatVersion: ExchangePackage.CurrentFormatVersion,
             Direction: "to_device",
             TenantId: geraet.TenantId,
             DeviceKey: geraet.DeviceKey,

@@ -1,4 +1,5 @@
 using Microsoft.EntityFrameworkCore;
+using Oblevan.Core.Accounts;
 
 namespace Oblevan.Infrastructure.Persistence.Portal;
 
@@ -43,7 +44,7 @@ public sealed class PortalDbContext : DbContext
 
             // 320 is the longest address the mail standards allow.
             bau.Property(konto => konto.Email)
-                .HasMaxLength(320)
+                .HasMaxLength(EmailAddress.MaximumLength)
                 .IsRequired();
             // The database enforces uniqueness, so whether two addresses that differ only in case
             // collide depends on the column collation of SQLite or SQL Server.
@@ -190,10 +191,10 @@ public sealed class PortalDbContext : DbContext
                 .IsRequired();
             // 64 characters hold a SHA-256 digest written as hexadecimal.
             bau.Property(fassung => fassung.Sha256)
-                .HasMaxLength(64)
+                .HasMaxLength(PortalRelease.Sha256Length)
                 .IsRequired();
             bau.Property(fassung => fassung.Notes)
-                .HasMaxLength(500);
+                .HasMaxLength(PortalRelease.MaximumNotesLength);
 
             // Not unique: the same version string may be listed more than once.
             bau.HasIndex(fassung => fassung.Version)
