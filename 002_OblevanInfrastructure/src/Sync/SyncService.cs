@@ -173,10 +173,10 @@ public sealed class SyncService : ISyncService
         // With an old device the takeover is recorded from the stored figures, so the example
         // above records 42 and 1230. Only when no old device exists are the caller's numbers
         // recorded as given.
-        var nachwies = alt is null
+        var uebernommen = alt is null
             ? new Nachweis(takenOverRecords, takenOverMinutes)
             : await NachweisAsync(alt.DeviceKey, cancellationToken);
-        neu.RecordTakeover(alt?.Id, nachwies.Records, nachwies.Minutes, jetzt);
+        neu.RecordTakeover(alt?.Id, uebernommen.Records, uebernommen.Minutes, jetzt);
         await _context.SaveChangesAsync(cancellationToken);
         return neu;
     }
