@@ -11,7 +11,7 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace Oblevan.Desktop.ViewModels;
 
-/// <summary>Die Firma im Blick (ROADMAP Tag 18): der Name und die Anschrift,
+/// <summary>Die Firma im Blick: der Name und die Anschrift,
 /// mit denen der Vertrag am Kopf und im Rumpf des PDFs steht.</summary>
 public sealed partial class CompanyViewModel : PageViewModel
     {
@@ -36,7 +36,7 @@ public sealed partial class CompanyViewModel : PageViewModel
     private readonly Func<IZwischenablage> _zwischenablage;
 
     /// <summary>Das zwischengespeicherte PNG des Schlüssel-Codes,
-    /// erst beim Ansehen gemacht (ROADMAP 3.20).</summary>
+    /// erst beim Ansehen gemacht.</summary>
     private ReadOnlyMemory<byte>? _qrCode;
 
     /// <summary>Der Hinweis, wie Arbeitstage und Soll gerechnet werden.</summary>
@@ -68,7 +68,7 @@ public sealed partial class CompanyViewModel : PageViewModel
     [ObservableProperty] private string _newHolidayName = string.Empty;
     [ObservableProperty] private HolidayRow? _selectedHoliday;
 
-    /// <summary>Anschrift und Briefkopf (ROADMAP Tag 17).</summary>
+    /// <summary>Anschrift und Briefkopf.</summary>
     public AddressViewModel Address { get; } = new();
 
     /// <param name="zwischenablage">
@@ -99,19 +99,19 @@ public sealed partial class CompanyViewModel : PageViewModel
     public string Folder => _host?.Folder ?? string.Empty;
 
     /// <summary>Der Signaturschlüssel - damit bestätigt das Handy, dass eine
-    /// Austauschdatei wirklich vom Desktop kommt (ROADMAP Tag 42).</summary>
+    /// Austauschdatei wirklich vom Desktop kommt.</summary>
     public string Key => _host?.IntegrityKey ?? string.Empty;
 
     /// <summary>Die Datei mit dem Schlüssel.</summary>
     public string KeyFile => _host?.IntegrityKeyFile ?? string.Empty;
 
-    /// <summary>Der Hinweis neben dem Wert (ROADMAP 3.18).</summary>
+    /// <summary>Der Hinweis neben dem Wert.</summary>
     public string KeyHint =>
         "Damit werden Austauschdateien unterschrieben und geprüft. Das Handy "
         + "braucht denselben Schlüssel, sonst lehnt es die Datei ab. Dort im "
         + "Bildschirm \"Austausch mit dem Desktop\" einfügen (oder abtippen).";
 
-    /// <summary>Der Schlüssel als QR-Code (PNG, ROADMAP 3.20). Das Handy liest
+    /// <summary>Der Schlüssel als QR-Code (PNG). Das Handy liest
     /// ihn, statt abgetippt zu werden. Erst hier gezeichnet.</summary>
     public ReadOnlyMemory<byte> QrCode => _qrCode ??= ErzeugeQrCode();
 
@@ -180,7 +180,7 @@ public sealed partial class CompanyViewModel : PageViewModel
     partial void OnRegionChanged(RegionOption? value) => ZeigeGesetzliche();
 
     /// <summary>Schreibt den Kalender des laufenden Jahres in die dritte Liste -
-    /// die gesetzlichen Tage, die mit dem Land kommen (ROADMAP Tag 44).</summary>
+    /// die gesetzlichen Tage, die mit dem Land kommen.</summary>
     private void ZeigeGesetzliche()
         {
         var kalender = new WorkCalendar(Region?.Wert ?? "none");
@@ -195,7 +195,7 @@ public sealed partial class CompanyViewModel : PageViewModel
         }
 
     /// <summary>Nimmt den Tag aus den zwei Feldern in die Liste - oder sagt,
-    /// was nicht geht (ROADMAP Tag 44).</summary>
+    /// was nicht geht.</summary>
     [RelayCommand]
     private void FeiertagHinzufuegen()
         {
@@ -277,7 +277,7 @@ public sealed partial class CompanyViewModel : PageViewModel
             return;
             }
         // Die Liste ist der Satz: was in ihr steht, steht danach in der
-        // Datenbank (ROADMAP Tag 44).
+        // Datenbank.
         var eigeneTage = Holidays
             .Select(zeile => new Holiday(zeile.Day, zeile.Name))
             .ToArray();

@@ -38,7 +38,7 @@ public sealed partial class MainWindowViewModel : ViewModelBase
     [NotifyPropertyChangedFor(nameof(ZeigeSeitenSchmal))]
     private bool _isCompact;
 
-    /// <summary>Gesetzt, solange die Sperre-Lizenz gilt - dann kein Formular (A5).</summary>
+    /// <summary>Gesetzt, solange die Sperre-Lizenz gilt - dann kein Formular.</summary>
     [ObservableProperty]
     [NotifyPropertyChangedFor(nameof(IsSperre))]
     [NotifyPropertyChangedFor(nameof(ZeigeSeiten))]
@@ -71,18 +71,17 @@ public sealed partial class MainWindowViewModel : ViewModelBase
     public string Titel => "Oblevan";
     public string Untertitel => "Einzelplatz - Zeiterfassung ohne Server";
 
-    /// <summary>frontend-design-review.md A2: die Anwendung zeigt ihre Fassung - aus dem
+    /// <summary>Die Anwendung zeigt ihre Fassung - aus dem
     /// Editions-Stempel (`AssemblyInformationalVersion`), sonst aus der Assembly-Version,
     /// sonst "unbekannt".</summary>
     public string VersionAnzeige => "Version " + Fassung();
 
     /// <summary>Die Edition, die dieses Haus kann - Solo ohne Lizenz. Aus dem Host, der den
-    /// Lizenzschlüssel schon hat (09-lizenzmaschine.md L2); ohne Host (Designer) ist es Solo.</summary>
+    /// Lizenzschlüssel schon hat; ohne Host (Designer) ist es Solo.</summary>
     public string Edition => _host?.Edition ?? "Solo";
     public string EditionAnzeige => "Edition " + Edition;
 
-    /// <summary>Kleine Zeile im Kopf: wie viele der Funktionen diese Edition mitbringt
-    /// (drittanbieter-edition-solo.md S19).</summary>
+    /// <summary>Kleine Zeile im Kopf: wie viele der Funktionen diese Edition mitbringt.</summary>
     public string EditionUmfang =>
         $"{EditionFeatures.FeaturesFor(Edition).Count} von {Oblevan.Core.Constants.Features.All.Count} Funktionen";
 
@@ -97,7 +96,7 @@ public sealed partial class MainWindowViewModel : ViewModelBase
     public string LockNumbers => Current?.LockedNumbers ?? string.Empty;
     public string LockBadge => Current?.LockedBadge ?? string.Empty;
 
-    /// <summary>Wo die Funktion freigeschaltet wird - edition-paywall-design-review.md D18.</summary>
+    /// <summary>Wo die Funktion freigeschaltet wird.</summary>
     public string EditionenAdresse => "https://zeiterfassung.example/preise";
 
     public string Firma => _host?.CompanyName ?? "noch nicht eingerichtet";
@@ -106,7 +105,7 @@ public sealed partial class MainWindowViewModel : ViewModelBase
 
     public bool HasFehler => !string.IsNullOrWhiteSpace(Fehler);
 
-    /// <summary>Sperre gilt - die Seiten bleiben geschlossen (frontend-design-review.md A5). An
+    /// <summary>Sperre gilt - die Seiten bleiben geschlossen. An
     /// IsCompact geknuepft: eine Spalte Seiten neben der Sperrmeldung haette ihre eigene Breite
     /// ausgespart und die Meldung in den Rest gezwaengt.</summary>
     public bool IsSperre => !string.IsNullOrWhiteSpace(Sperre);
@@ -116,7 +115,7 @@ public sealed partial class MainWindowViewModel : ViewModelBase
     public bool ZeigeSeiten => !IsCompact && !IsSperre;
     public bool ZeigeSeitenSchmal => IsCompact && !IsSperre;
 
-    /// <summary>Adresse des Kundenportals (01-org-direktvertrieb.md 3.7).</summary>
+    /// <summary>Adresse des Kundenportals.</summary>
     public string KundenportalAdresse => "https://portal.zeiterfassung.example/lizenz";
 
     /// <summary>Der Datenordner des Hauses.</summary>
@@ -137,7 +136,7 @@ public sealed partial class MainWindowViewModel : ViewModelBase
         OnPropertyChanged(nameof(LicenceAnzeige));
     }
 
-    /// <summary>Der eine Lizenzruf in datenhaltenden Lebenszeiten (L3) - im Hintergrund, das Fenster
+    /// <summary>Der eine Lizenzruf in datenhaltenden Lebenszeiten - im Hintergrund, das Fenster
     /// steht schon.</summary>
     private async Task PruefeLizenzAsync()
     {
@@ -150,7 +149,7 @@ public sealed partial class MainWindowViewModel : ViewModelBase
         }
         catch (Exception)
         {
-            // Ein misslungener Lizenzruf bleibt eine Frage offen (L9) - die Anwendung arbeitet weiter.
+            // Ein misslungener Lizenzruf bleibt eine Frage offen - die Anwendung arbeitet weiter.
         }
     }
 
@@ -195,7 +194,7 @@ public sealed partial class MainWindowViewModel : ViewModelBase
         Pages.Clear();
         if (_host.SetupRequired)
         {
-            // frontend-design-review.md W5: solange der Einrichtungspfad offen ist, gibt es nur
+            // Solange der Einrichtungspfad offen ist, gibt es nur
             // die Einrichtungsseite; die Pflegeseiten bleiben unerreichbar.
             Pages.Add(new SetupViewModel(_host, Reload));
         }
@@ -219,7 +218,7 @@ public sealed partial class MainWindowViewModel : ViewModelBase
         // receive it too.
         foreach (var seite in Pages)
         {
-            // drittanbieter-edition-solo.md S19: jede Seite bekommt die Edition dieses Hauses.
+            // Jede Seite bekommt die Edition dieses Hauses.
             seite.UseEdition(Edition);
         }
 
