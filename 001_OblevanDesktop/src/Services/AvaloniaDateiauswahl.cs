@@ -26,9 +26,7 @@ public sealed class AvaloniaDateiauswahl : IDateiauswahl
 
     public async Task<string?> LesenAsync()
     {
-        var saaldiener = _fenster.StorageProvider;
-
-        var ausgabe = await saaldiener.OpenFilePickerAsync(new FilePickerOpenOptions
+        var ausgabe = await _fenster.StorageProvider.OpenFilePickerAsync(new FilePickerOpenOptions
         {
             Title = "Austauschdatei waehlen",
             AllowMultiple = false,
@@ -60,9 +58,7 @@ public sealed class AvaloniaDateiauswahl : IDateiauswahl
         // Die Dateityp-Auswahl spiegelt die Endung: ein JSON soll nicht nach .csv aussehen.
         var typ = TypFuer(vorschlag);
 
-        var saaldiener = _fenster.StorageProvider;
-
-        var ziel = await saaldiener.SaveFilePickerAsync(new FilePickerSaveOptions
+        var ziel = await _fenster.StorageProvider.SaveFilePickerAsync(new FilePickerSaveOptions
         {
             Title = typ.Name + " speichern",
             SuggestedFileName = vorschlag,
