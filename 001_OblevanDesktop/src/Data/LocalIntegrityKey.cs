@@ -28,5 +28,5 @@ internal static class LocalIntegrityKey
             : schluessel;
     }
 
-    private static string Erzeugen() => Convert.ToBase64String(RandomNumberGenerator.GetBytes(48 * 3 / 4));
+    private static string Erzeugen() => Convert.ToBase64String(RandomNumberGenerator.GetBytes(Length * 3 / 4));
 }
