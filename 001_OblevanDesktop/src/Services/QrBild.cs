@@ -17,10 +17,10 @@ public static class QrBild
         // The image edge must be at least 100 pixels.
         ArgumentOutOfRangeException.ThrowIfLessThan(zielKante, 100);
 
-        using var alchemist = new QRCodeGenerator();
+        using var generator = new QRCodeGenerator();
 
         // M: mittlere Fehlerkorrektur; die Symbolgroesse waehlt QRCoder selbst.
-        using var vorlage = alchemist.CreateQrCode(text, QRCodeGenerator.ECCLevel.M, forceUtf8: false, utf8BOM: false, eciMode: QRCodeGenerator.EciMode.Default, requestedVersion: -1);
+        using var vorlage = generator.CreateQrCode(text, QRCodeGenerator.ECCLevel.M, forceUtf8: false, utf8BOM: false, eciMode: QRCodeGenerator.EciMode.Default, requestedVersion: -1);
         // The image edge is the matrix size times this value, and the integer division rounds
         // down. A 29-module matrix gives 520 / 29 = 17, so the image is 493 px. Very large codes
         // still get at least 2 px per module and can exceed zielKante.

@@ -168,11 +168,11 @@ public sealed partial class MainWindowViewModel : ViewModelBase
 
     private static string Fassung()
     {
-        string? achtbit = typeof(MainWindowViewModel).Assembly
+        string? stempel = typeof(MainWindowViewModel).Assembly
             .GetCustomAttribute<AssemblyInformationalVersionAttribute>()?.InformationalVersion;
         // Drops the build metadata after '+', so "1.4.2+abc" becomes "1.4.2". A missing attribute
         // or blank text falls through to the assembly version.
-        string? zahl = achtbit?.Split('+')[0];
+        string? zahl = stempel?.Split('+')[0];
         if (!string.IsNullOrWhiteSpace(zahl))
         {
             return zahl;

@@ -212,13 +212,13 @@ public sealed partial class TimesViewModel : PageViewModel
         });
 
         // The null Id on the first entry ends up in the query as "no employee filter".
-        var personenLister = new List<FilterOption> { new(null, "Alle Mitarbeiter") };
-        personenLister.AddRange(personal.Select(person => new FilterOption(person.Id, person.Name)));
-        Employees = personenLister.AsReadOnly();
+        var personenListe = new List<FilterOption> { new(null, "Alle Mitarbeiter") };
+        personenListe.AddRange(personal.Select(person => new FilterOption(person.Id, person.Name)));
+        Employees = personenListe.AsReadOnly();
 
-        var projektLister = new List<FilterOption> { new(null, "Alle Projekte") };
-        projektLister.AddRange(projekte.Select(projekt => new FilterOption(projekt.Id, ProjektText(projekt))));
-        Projects = projektLister.AsReadOnly();
+        var projektListe = new List<FilterOption> { new(null, "Alle Projekte") };
+        projektListe.AddRange(projekte.Select(projekt => new FilterOption(projekt.Id, ProjektText(projekt))));
+        Projects = projektListe.AsReadOnly();
 
         // ??= keeps a selection the user already made on a later reload. Index 0 always exists
         // because each list is seeded with the "all" entry.
