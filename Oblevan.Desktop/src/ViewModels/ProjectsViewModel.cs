@@ -42,7 +42,7 @@ public sealed partial class ProjectsViewModel : PageViewModel
     public AddressViewModel Address { get; } = new();
 
     /// <summary>
-    /// Wo und womit der Ort zu erkennen ist (#30). Steht das Projekt gewählt, wird die Liste
+    /// Wo und womit der Ort zu erkennen ist. Steht das Projekt gewählt, wird die Liste
     /// aus der Datenbank nachgezogen; das Anlegen und das Deaktivieren brauchen das Projekt
     /// schon auf der Platte, also nach dem Speichern.
     /// </summary>
@@ -169,7 +169,7 @@ public sealed partial class ProjectsViewModel : PageViewModel
                     throw new ValidationException("code", "Diese Projektnummer gibt es in diesem Betrieb schon.");
                 }
 
-                // Am Kundenort gilt der Ort des Kunden; sonst was im Editor steht (#30).
+                // Am Kundenort gilt der Ort des Kunden; sonst was im Editor steht.
                 var beiKunden = AtCustomer ? Customer : null;
                 // A customer address is used only when AtCustomer is set and a customer is chosen.
                 // With AtCustomer but no customer, the editor address is stored and the project is
