@@ -143,7 +143,7 @@ public sealed partial class CompanyViewModel : PageViewModel
 
     /// <summary>Der QR-Code des Schlüssels. Ohne Schlüssel gibt es keinen.</summary>
     private ReadOnlyMemory<byte> ErzeugeQrCode() =>
-        Key.Length == 0 ? ReadOnlyMemory<byte>.Empty : QrBild.Erzeugen(TransferCode.ForKey(Key), 520);
+        Key.Length == 0 ? ReadOnlyMemory<byte>.Empty : QrBild.Erzeugen(TransferCode.ForKey(Key), QrBild.ZielKante);
 
     protected override Task LoadCoreAsync() => RunAsync(async () =>
         {

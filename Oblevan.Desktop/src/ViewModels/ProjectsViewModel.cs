@@ -350,7 +350,7 @@ public sealed partial class ProjectsViewModel : PageViewModel
 
         // An empty or unreadable radius falls back to 75. A fractional value is cut toward zero,
         // so 80.9 becomes 80.
-        var radius = (int?)Zahlen.Lies(NewRadius) ?? 75;
+        var radius = (int?)Zahlen.Lies(NewRadius) ?? ProjectSiteSignal.DefaultRadiusMeters;
 
         await SignalAnlegenAsync(() =>
             ProjectSiteSignal.CreateGeo(_host!.CompanyId!.Value, projekt.Id, breite, laenge, radius));
@@ -369,7 +369,7 @@ public sealed partial class ProjectsViewModel : PageViewModel
         NewLatitude = Address.Latitude;
         NewLongitude = Address.Longitude;
         // A radius that is already entered is kept. An empty string is not null, so it also stays.
-        NewRadius ??= 75.ToString(CultureInfo.InvariantCulture);
+        NewRadius ??= ProjectSiteSignal.DefaultRadiusMeters.ToString(CultureInfo.InvariantCulture);
     }
 
     [RelayCommand]
