@@ -38,9 +38,7 @@ public sealed partial class DevicesViewModel : PageViewModel
     {
         get
         {
-            List<Device> ergebnis = [];
-            ergebnis.AddRange(Items.Where(geraet => geraet.IsActive));
-            return new ReadOnlyCollection<Device>(ergebnis);
+            return new ReadOnlyCollection<Device>([.. Items.Where(geraet => geraet.IsActive)]);
         }
     }
 
